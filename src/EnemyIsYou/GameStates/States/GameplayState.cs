@@ -1,0 +1,82 @@
+using System;
+using System.Threading;
+using Combat;
+using Cysharp.Threading.Tasks;
+using EnemyIsYou.Scenarios;
+using EnemyIsYou.Save;
+using EnemyIsYou.UI;
+using Player;
+
+namespace EnemyIsYou.GameStates.States
+{
+    /// <summary>
+    /// Plays scenarios from the saved reached level to the last one in order, until cancelled by
+    /// player death.
+    /// </summary>
+    public class GameplayState : IGameState
+    {
+        private readonly CancellationTokenSource cts;
+
+        public GameplayState(CancellationTokenSource cts)
+        {
+            this.cts = cts;
+        }
+        
+        public void Enter()
+        {
+            SoulPool.Instance.SetPlayer(PlayerFeature.Instance.Brain.TurretTarget.transform);
+            TurretSystem.Instance.SetPlayer(PlayerFeature.Instance.Brain.TurretTarget.transform);
+            SpawnerDirector.Instance.SetPlayer(PlayerFeature.Instance.Brain.transform);
+            
+            LoadingScreen.Instance.SetFakeProgress(1.0f);
+            UIManager.Instance.Show(GameScreenType.GameplayHUD, true);
+            PlayerFeature.Instance.PlayerDied += OnPlayerDied;
+            Run().Forget();
+        }
+
+        private async UniTask Run()
+        {
+            // ReachedLevel is used as a zero-based index; a value at or past the scenario count
+            // runs no scenario at all.
+            var currentLevel = SaveDataProvider.Instance.CurrentSave.ReachedLevel;
+            var scenarios = ServiceLocator.Resolve<ScenarioList>();
+            
+            var maxLevels = scenarios.Scenarios.Length;
+
+            for (var i = currentLevel; i < maxLevels; i++)
+            {
+                var scenario = scenarios.Scenarios[i];
+
+                try
+                {
+                    // All scenarios share the token passed in at construction, so once it is
+                    // cancelled every later run stops at once.
+                    await scenario.ExecuteAsync(cts.Token);
+                }
+                catch (OperationCanceledException)
+                {
+                    // Cancellation ends the whole run instead of skipping to the next scenario.
+                    break;
+                }
+                catch (Exception e)
+                {
+                    // Any other failure is logged and the loop moves on to the next scenario.
+                    UnityEngine.Debug.LogException(e);
+                }
+            }
+        }
+
+        private void OnPlayerDied()
+        {
+            // Cancel before the state change so the running scenario stops before Lose state
+            // starts its own cleanup.
+            cts.Cancel();
+            GameBootstrap.Instance.StateMachine.ChangeState(GameStateType.Lose);
+        }
+        
+        public void Exit()
+        {
+            PlayerFeature.Instance.PlayerDied -= OnPlayerDied;
+        }
+    }
+}
