@@ -1,0 +1,35 @@
+// Stand-in for Unity's player loop: the host drives the frames through this class.
+using System;
+
+namespace UnityEngine
+{
+    /// <summary>
+    /// Runs frames the way Unity's player loop does. One Step is one frame:
+    /// FrameStarting (input devices latch their state), fixed steps (FixedUpdate of behaviours, then
+    /// FixedStepped: physics, fixed tweens), Update of behaviours and coroutines, Updated (UniTask,
+    /// tweens, animators, agents), LateUpdate, LateUpdated, then deferred destroys.
+    /// </summary>
+    public static partial class Engine
+    {
+        /// <summary>Before anything else in a frame; input devices compute this frame's presses.</summary>
+        public static event Action FrameStarting;
+
+        /// <summary>After the behaviours' FixedUpdate in each fixed step.</summary>
+        public static event Action FixedStepped;
+
+        /// <summary>After the behaviours' Update and the coroutines; UniTask, DOTween, Animator, NavMeshAgent.</summary>
+        public static event Action Updated;
+
+        /// <summary>After the behaviours' LateUpdate.</summary>
+        public static event Action LateUpdated;
+
+        /// <summary>Raised by Reset so every stand-in drops its static state (tests, a fresh start).</summary>
+        public static event Action Resetting;
+
+        internal static void RaiseFrameStarting() => FrameStarting?.Invoke();
+        internal static void RaiseFixedStepped() => FixedStepped?.Invoke();
+        internal static void RaiseUpdated() => Updated?.Invoke();
+        internal static void RaiseLateUpdated() => LateUpdated?.Invoke();
+        internal static void RaiseResetting() => Resetting?.Invoke();
+    }
+}
