@@ -1,3 +1,4 @@
+using Combat;
 using Cysharp.Threading.Tasks;
 using System.Threading;
 using UnityEngine;
@@ -74,8 +75,13 @@ public class FormationTestRunner : MonoBehaviour
         ClearEnemies();
     }
 
+    /// <summary>
+    /// Nothing is kept per test, so every enemy in the scene is removed.
+    /// </summary>
     private void ClearEnemies()
     {
+        foreach (var enemy in FindObjectsByType<EnemyIsYou.Enemy.EnemyHealth>(FindObjectsSortMode.None))
+            Destroy(enemy.gameObject);
     }
 
     private void OnDestroy()

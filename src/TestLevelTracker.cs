@@ -40,10 +40,10 @@ public class TestLevelTracker : MonoBehaviour
             string scenario = scenarioNames[currentIndex];
             Debug.Log($"[Test] Starting: {scenario}");
             
-            // releaseImmediately=true, don't auto-release
+            // Squads march to their rally points and wait there, no auto-release
             pendingWave = SpawnerDirector.Instance.StartScenario(scenario, 
-                releaseImmediately: true, 
-                autoReleaseWhenReady: false);
+                useSquads: true, 
+                autoRelease: false);
             
             currentIndex++;
             Debug.Log("[Test] Wave started, press M to release when ready");
@@ -72,6 +72,14 @@ public class TestLevelTracker : MonoBehaviour
         if (Keyboard.current.nKey.wasPressedThisFrame)
         {
             StartNext();
+        }
+
+        // M = Release the held wave
+        if (Keyboard.current.mKey.wasPressedThisFrame && pendingWave != null)
+        {
+            pendingWave.Release();
+            pendingWave = null;
+            Debug.Log("[Test] Wave released");
         }
     }
 }

@@ -178,7 +178,7 @@ namespace Boss
 
         // IDamageable
 
-        public void TakeDamage(in Combat.HitData hit)
+        public void TakeDamage(in HitData hit)
         {
             // Hits after death are ignored, so Dead and BossDied cannot fire a second time from
             // damage.

@@ -43,6 +43,19 @@ namespace Combat
 
         public void SetPlayer(Transform player) => this.player = player;
 
+        /// <summary>
+        /// Launches a pooled soul from the position at the player; the soul returns itself to the
+        /// pool on arrival. Without a player nothing is spawned, since the soul could never arrive.
+        /// </summary>
+        public void SpawnAt(Vector3 position)
+        {
+            if (player == null) return;
+
+            SoulProjectile soul = pool.Get();
+            soul.SetPool(pool.Release);
+            soul.Launch(position, player);
+        }
+
         private void OnDestroy()
         {
             if (Instance == this)

@@ -34,7 +34,7 @@ namespace Enemy
                 receiver.TakeDamage(new HitData(
                     damage: attackDamage,
                     direction: direction,
-                    hitPoint: hitPoint,
+                    point: hitPoint,
                     knockbackForce: knockbackForce));
             }
         }

@@ -1,5 +1,4 @@
 using Combat;
-using EnemyIsYou.Combat;
 using EnemyIsYou.Enemy;
 using UnityEngine;
 using Movement;

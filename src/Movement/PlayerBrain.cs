@@ -135,7 +135,7 @@ namespace Movement
             Vector3 knockback = hit.Direction * hit.KnockbackForce;
 
             movement.Push(knockback, ForceMode.VelocityChange,
-                stunDuration, reduceVelocity: false); // reduceVelocity: true — если нужно гасить инерцию
+                stunDuration, preserveVelocity: true); // preserveVelocity: false — если нужно гасить инерцию
         }
 
         #endregion
@@ -340,7 +340,7 @@ namespace Movement
                 var dir = new Vector3(hit.moveDirection.x, 0, hit.moveDirection.z);
 
                 movement.Push(dir * pushPower, ForceMode.VelocityChange,
-                    reduceVelocity: false, stunDuration: dashHitStun); 
+                    preserveVelocity: true, stunDuration: dashHitStun); 
                 
             }
         }

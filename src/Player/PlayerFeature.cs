@@ -83,17 +83,17 @@ namespace Player
                 }
                 else
                 {
-                    hud.HideHealthBar(animate: false);
+                    hud.HideHealthBar(instant: true);
                 }
 
                 if (levelConfigProvider.CanUseDash)
                 {
-                    hud.ShowDashIndicator(animate: false);
+                    hud.ShowDashIndicator(instant: true);
                     hud.SetDashCharges(dashCharges.CurrentCharges, dashCharges.MaxCharges);
                 }
                 else
                 {
-                    hud.HideDashIndicator(animate: false);
+                    hud.HideDashIndicator(instant: true);
                 }
                 
                 // The HUD now gets health both directly and through OnHealthChanged, so SetHealth
@@ -109,7 +109,7 @@ namespace Player
             }
         }
         
-        private void OnDamageTaken(Combat.HitData hit)
+        private void OnDamageTaken(HitData hit)
         {
             health.ApplyDamage(hit.Damage);
         }
@@ -139,7 +139,7 @@ namespace Player
             }
             else
             {
-                hud.HideHealthBar(animate: false);
+                hud.HideHealthBar(instant: true);
             }
         }
 
@@ -149,12 +149,12 @@ namespace Player
             
             if (LevelConfigProvider.Instance.CanUseDash)
             {
-                hud.ShowDashIndicator(animate: false);
+                hud.ShowDashIndicator(instant: true);
                 hud.SetDashCharges(dashCharges.CurrentCharges, dashCharges.MaxCharges);
             }
             else
             {
-                hud.HideDashIndicator(animate: false);
+                hud.HideDashIndicator(instant: true);
             }
         }
 

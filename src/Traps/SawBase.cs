@@ -70,10 +70,10 @@ namespace Traps
 
                 var hitData = new HitData(
                     damage: damage,
-                    hitNormal: hitNormal,
-                    hitPoint: _overlapResults[i].ClosestPoint(transform.position),
+                    direction: hitNormal,
+                    point: _overlapResults[i].ClosestPoint(transform.position),
                     stunDuration: stunDuration,
-                    isBlockable: false,
+                    isRotate: false,
                     knockbackForce: knockbackForce
                 );
 

@@ -87,10 +87,10 @@ namespace Traps
 
                 var hitData = new HitData(
                     damage: damage,
-                    hitNormal: Vector3.up,
-                    hitPoint: _spikes.position,
+                    direction: Vector3.up,
+                    point: _spikes.position,
                     stunDuration: -1f,
-                    isBlockable: false,
+                    isRotate: false,
                     knockbackForce: 5
                 );
 

@@ -26,10 +26,30 @@ namespace UnityEngine
         /// <summary>Raised by Reset so every stand-in drops its static state (tests, a fresh start).</summary>
         public static event Action Resetting;
 
-        internal static void RaiseFrameStarting() => FrameStarting?.Invoke();
-        internal static void RaiseFixedStepped() => FixedStepped?.Invoke();
-        internal static void RaiseUpdated() => Updated?.Invoke();
-        internal static void RaiseLateUpdated() => LateUpdated?.Invoke();
-        internal static void RaiseResetting() => Resetting?.Invoke();
+        internal static void RaiseFrameStarting() => Raise(FrameStarting);
+        internal static void RaiseFixedStepped() => Raise(FixedStepped);
+        internal static void RaiseUpdated() => Raise(Updated);
+        internal static void RaiseLateUpdated() => Raise(LateUpdated);
+        internal static void RaiseResetting() => Raise(Resetting);
+
+        // Each subscriber is called on its own, so one stand-in's exception is logged and does not skip the others.
+        private static void Raise(Action handlers)
+        {
+            if (handlers == null)
+            {
+                return;
+            }
+            foreach (Delegate d in handlers.GetInvocationList())
+            {
+                try
+                {
+                    ((Action)d)();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
+        }
     }
 }

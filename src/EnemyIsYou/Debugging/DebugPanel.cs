@@ -43,9 +43,9 @@ namespace EnemyIsYou.Debugging
             godModeToggle.onValueChanged.AddListener(OnGodModeToggled);
             levelDropdown.onValueChanged.AddListener(OnLevelChanged);
             var level = SaveDataProvider.Instance.CurrentSave.ReachedLevel;
-            // Shows level minus one, clamped to the dropdown range; reached level 0 selects option
-            // 0.
-            levelDropdown.SetValueWithoutNotify(Mathf.Clamp(level - 1, 0, levelDropdown.options.Count - 1));
+            // Shows the stored level index, clamped to the dropdown range, as OnLevelChanged stores
+            // the index as is.
+            levelDropdown.SetValueWithoutNotify(Mathf.Clamp(level, 0, levelDropdown.options.Count - 1));
             
             killPlayerButton.onClick.AddListener(OnKillPlayerClicked);
             killAllEnemiesButton.onClick.AddListener(OnKillAllEnemiesClicked);

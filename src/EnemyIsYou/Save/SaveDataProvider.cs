@@ -1,4 +1,3 @@
-using Common.Utilities;
 using Newtonsoft.Json;
 using UnityEngine;
 

@@ -1,6 +1,6 @@
 using System.Threading;
 using Cysharp.Threading.Tasks;
-using EnemyIsYou.UI;
+using UI;
 
 namespace EnemyIsYou.GameStates.States
 {

@@ -4,7 +4,7 @@ using Combat;
 using Cysharp.Threading.Tasks;
 using EnemyIsYou.Scenarios;
 using EnemyIsYou.Save;
-using EnemyIsYou.UI;
+using UI;
 using Player;
 
 namespace EnemyIsYou.GameStates.States
@@ -52,6 +52,10 @@ namespace EnemyIsYou.GameStates.States
                     // All scenarios share the token passed in at construction, so once it is
                     // cancelled every later run stops at once.
                     await scenario.ExecuteAsync(cts.Token);
+
+                    // The next level is recorded once this one completes, so Continue opens it.
+                    SaveDataProvider.Instance.CurrentSave.ReachedLevel = i + 1;
+                    SaveDataProvider.Instance.Save();
                 }
                 catch (OperationCanceledException)
                 {

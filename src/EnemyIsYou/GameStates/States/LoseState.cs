@@ -2,7 +2,7 @@ using Assets._EnemyIsYou.Scripts.Inputs;
 using Audio;
 using Cysharp.Threading.Tasks;
 using EnemyIsYou.Debugging;
-using EnemyIsYou.UI;
+using UI;
 using UnityEngine.SceneManagement;
 using Combat;
 using Traps;

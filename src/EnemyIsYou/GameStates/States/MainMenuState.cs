@@ -1,6 +1,6 @@
 using Audio;
 using Cysharp.Threading.Tasks;
-using EnemyIsYou.UI;
+using UI;
 using Combat;
 
 namespace EnemyIsYou.GameStates.States

@@ -1,5 +1,5 @@
 using Audio;
-using EnemyIsYou.UI;
+using UI;
 using UnityEngine.SceneManagement;
 
 namespace EnemyIsYou.GameStates.States

@@ -74,7 +74,7 @@ namespace Assets._EnemyIsYou.Scripts.Scenarios.Implementation
 
 
             // spawn enemies
-            UIManager.Instance.Show(GameScreenType.GameplayHUD, bindToCurrentScenario: true);
+            UIManager.Instance.Show(GameScreenType.GameplayHUD, hideAllOthers: true);
 
             LevelConfigProvider.Instance.CanSpendHP = true;
 

@@ -149,9 +149,9 @@ namespace Assets._EnemyIsYou.Scripts.Scenarios.Implementation
                 TRAPS_ON(TRAP_FLOOR_FAKE);
                 TRAPS_ON(BRUT_DOOM);
 
-                // The waves start from an empty field: earlier enemies are cleared and none are
-                // reloaded.
-                SpawnerDirector.Instance.StartScenario("lvl3_infinite_waves", loadPreviousEnemies: false, clearExisting: true);
+                // The waves come straight at the player: no squads march to rally points and
+                // nothing is held for a release.
+                SpawnerDirector.Instance.StartScenario("lvl3_infinite_waves", useSquads: false, autoRelease: true);
 
                 // This wait takes no cancellation token, so cancelling the scenario does not end
                 // it while the boss is alive.

@@ -1,0 +1,9 @@
+namespace Audio
+{
+    public enum SoundType
+    {
+        UIHover,
+        UIClick,
+        Impact
+    }
+}

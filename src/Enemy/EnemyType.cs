@@ -1,0 +1,8 @@
+namespace Enemy
+{
+    public enum EnemyType
+    {
+        Melee,
+        Ranged
+    }
+}

@@ -1,0 +1,11 @@
+namespace UI
+{
+    public enum GameScreenType
+    {
+        MainMenu,
+        GameplayHUD,
+        Cutscene,
+        Lose,
+        Win
+    }
+}

@@ -1,0 +1,111 @@
+// Stand-in for UnityEngine.InputSystem.InputActionMap and the setup calls a generated actions wrapper makes.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.InputSystem
+{
+    /// <summary>A named group of actions enabled and disabled together.</summary>
+    public class InputActionMap
+    {
+        private readonly List<InputAction> _actions = new List<InputAction>();
+
+        public InputActionMap(string name = null)
+        {
+            this.name = name;
+        }
+
+        public string name { get; }
+
+        public IReadOnlyList<InputAction> actions => _actions;
+
+        /// <summary>True while any of its actions is enabled, as in Unity.</summary>
+        public bool enabled => _actions.Exists(a => a.enabled);
+
+        public InputAction this[string actionNameOrId] =>
+            FindAction(actionNameOrId) ?? throw new KeyNotFoundException($"No action '{actionNameOrId}' in map '{name}'");
+
+        public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false)
+        {
+            InputAction found = _actions.Find(a => string.Equals(a.name, actionNameOrId, StringComparison.OrdinalIgnoreCase));
+            if (found == null && throwIfNotFound)
+            {
+                throw new ArgumentException($"No action '{actionNameOrId}' in map '{name}'", nameof(actionNameOrId));
+            }
+            return found;
+        }
+
+        public void Enable()
+        {
+            foreach (InputAction action in _actions)
+            {
+                action.Enable();
+            }
+        }
+
+        public void Disable()
+        {
+            foreach (InputAction action in _actions)
+            {
+                action.Disable();
+            }
+        }
+
+        internal void Add(InputAction action)
+        {
+            if (action.actionMap != null)
+            {
+                throw new InvalidOperationException($"Action '{action.name}' already belongs to map '{action.actionMap.name}'");
+            }
+            action.actionMap = this;
+            _actions.Add(action);
+        }
+    }
+
+    /// <summary>Building maps and bindings in code. Interactions, processors and groups are ignored.</summary>
+    public static class InputActionSetupExtensions
+    {
+        public static InputAction AddAction(this InputActionMap map, string name,
+            InputActionType type = default, string binding = null, string interactions = null,
+            string processors = null, string groups = null, string expectedControlLayout = null)
+        {
+            if (map.FindAction(name) != null)
+            {
+                throw new InvalidOperationException($"Map '{map.name}' already has an action '{name}'");
+            }
+            var action = new InputAction(name, type, binding);
+            map.Add(action);
+            return action;
+        }
+
+        /// <summary>Binds one control path, e.g. "&lt;Keyboard&gt;/space"; unknown devices bind nothing.</summary>
+        public static void AddBinding(this InputAction action, string path, string interactions = null,
+            string processors = null, string groups = null)
+        {
+            action.AddBindingPath(path);
+        }
+
+        /// <summary>Starts a composite ("2DVector"); its parts are added with With.</summary>
+        public static CompositeSyntax AddCompositeBinding(this InputAction action, string composite,
+            string interactions = null, string processors = null)
+        {
+            return new CompositeSyntax(action.AddComposite(composite));
+        }
+
+        public readonly struct CompositeSyntax
+        {
+            private readonly InputAction.Binding _binding;
+
+            internal CompositeSyntax(InputAction.Binding binding)
+            {
+                _binding = binding;
+            }
+
+            /// <summary>Adds a part ("Up", "Down", "Left", "Right") bound to a control path.</summary>
+            public CompositeSyntax With(string name, string binding, string groups = null, string processors = null)
+            {
+                _binding.AddPart(name, binding);
+                return this;
+            }
+        }
+    }
+}

@@ -1,0 +1,99 @@
+// Stand-in for TMPro.TMP_Dropdown: options, the selected index and its change event.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public class TMP_Dropdown : Selectable
+    {
+        [SerializeField] private List<OptionData> m_Options = new List<OptionData>();
+        [SerializeField] private int m_Value;
+        [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
+
+        public List<OptionData> options
+        {
+            get => m_Options ??= new List<OptionData>();
+            set
+            {
+                m_Options = value ?? new List<OptionData>();
+                m_Value = Clamp(m_Value);
+            }
+        }
+
+        public DropdownEvent onValueChanged
+        {
+            get => m_OnValueChanged ??= new DropdownEvent();
+            set => m_OnValueChanged = value;
+        }
+
+        /// <summary>The selected index, clamped to the options; setting a new one notifies onValueChanged.</summary>
+        public int value
+        {
+            get => m_Value;
+            set => Set(value, notify: true);
+        }
+
+        public void SetValueWithoutNotify(int input) => Set(input, notify: false);
+
+        public void AddOptions(List<string> texts)
+        {
+            foreach (string t in texts)
+            {
+                options.Add(new OptionData(t));
+            }
+        }
+
+        public void AddOptions(List<OptionData> data) => options.AddRange(data);
+
+        public void ClearOptions()
+        {
+            options.Clear();
+            m_Value = 0;
+        }
+
+        private void Set(int input, bool notify)
+        {
+            int clamped = Clamp(input);
+            if (clamped == m_Value)
+            {
+                return;
+            }
+            m_Value = clamped;
+            if (notify)
+            {
+                onValueChanged.Invoke(m_Value);
+            }
+        }
+
+        private int Clamp(int input) => Mathf.Clamp(input, 0, Mathf.Max(0, options.Count - 1));
+
+        [Serializable]
+        public class OptionData
+        {
+            [SerializeField] private string m_Text;
+
+            public OptionData()
+            {
+            }
+
+            public OptionData(string text)
+            {
+                m_Text = text;
+            }
+
+            public string text
+            {
+                get => m_Text;
+                set => m_Text = value;
+            }
+        }
+
+        [Serializable]
+        public class DropdownEvent : UnityEvent<int>
+        {
+        }
+    }
+}

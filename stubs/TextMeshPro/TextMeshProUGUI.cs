@@ -1,0 +1,17 @@
+// Stand-in for TMPro.TextMeshProUGUI: a UI text label holding its string.
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public class TextMeshProUGUI : Graphic
+    {
+        [SerializeField] private string m_text = string.Empty;
+
+        public string text
+        {
+            get => m_text ?? string.Empty;
+            set => m_text = value ?? string.Empty;
+        }
+    }
+}

@@ -1,0 +1,48 @@
+// Stand-in for UnityEngine.Bounds: an axis-aligned box by centre and extents.
+namespace UnityEngine
+{
+    public struct Bounds
+    {
+        private Vector3 m_center;
+        private Vector3 m_extents;
+
+        public Bounds(Vector3 center, Vector3 size)
+        {
+            m_center = center;
+            m_extents = size * 0.5f;
+        }
+
+        public Vector3 center
+        {
+            get => m_center;
+            set => m_center = value;
+        }
+
+        public Vector3 size
+        {
+            get => m_extents * 2f;
+            set => m_extents = value * 0.5f;
+        }
+
+        public Vector3 extents
+        {
+            get => m_extents;
+            set => m_extents = value;
+        }
+
+        public Vector3 min => m_center - m_extents;
+
+        public Vector3 max => m_center + m_extents;
+
+        public void SetMinMax(Vector3 min, Vector3 max)
+        {
+            m_extents = (max - min) * 0.5f;
+            m_center = min + m_extents;
+        }
+
+        public bool Contains(Vector3 point) =>
+            point.x >= min.x && point.x <= max.x && point.y >= min.y && point.y <= max.y && point.z >= min.z && point.z <= max.z;
+
+        public override string ToString() => $"Center: {m_center}, Extents: {m_extents}";
+    }
+}

@@ -1,0 +1,31 @@
+// Stand-in for UnityEngine.Ray: an origin and a unit direction.
+namespace UnityEngine
+{
+    public struct Ray
+    {
+        private Vector3 m_origin;
+        private Vector3 m_direction;
+
+        public Ray(Vector3 origin, Vector3 direction)
+        {
+            m_origin = origin;
+            m_direction = direction.normalized;
+        }
+
+        public Vector3 origin
+        {
+            get => m_origin;
+            set => m_origin = value;
+        }
+
+        public Vector3 direction
+        {
+            get => m_direction;
+            set => m_direction = value.normalized;
+        }
+
+        public Vector3 GetPoint(float distance) => m_origin + m_direction * distance;
+
+        public override string ToString() => $"Origin: {m_origin}, Dir: {m_direction}";
+    }
+}

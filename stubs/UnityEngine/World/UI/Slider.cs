@@ -1,0 +1,97 @@
+// Stand-in for UnityEngine.UI.Slider: a value kept within min and max (whole numbers on request) that reports changes.
+using System;
+using UnityEngine.Events;
+
+namespace UnityEngine.UI
+{
+    public class Slider : Selectable
+    {
+        [Serializable]
+        public class SliderEvent : UnityEvent<float>
+        {
+        }
+
+        private float m_minValue;
+        private float m_maxValue = 1f;
+        private bool m_wholeNumbers;
+        private float m_value;
+        private SliderEvent m_onValueChanged = new SliderEvent();
+
+        public SliderEvent onValueChanged
+        {
+            get => m_onValueChanged;
+            set => m_onValueChanged = value;
+        }
+
+        public float minValue
+        {
+            get => m_minValue;
+            set
+            {
+                if (m_minValue != value)
+                {
+                    m_minValue = value;
+                    Set(m_value, true);
+                }
+            }
+        }
+
+        public float maxValue
+        {
+            get => m_maxValue;
+            set
+            {
+                if (m_maxValue != value)
+                {
+                    m_maxValue = value;
+                    Set(m_value, true);
+                }
+            }
+        }
+
+        public bool wholeNumbers
+        {
+            get => m_wholeNumbers;
+            set
+            {
+                if (m_wholeNumbers != value)
+                {
+                    m_wholeNumbers = value;
+                    Set(m_value, true);
+                }
+            }
+        }
+
+        public virtual float value
+        {
+            get => m_wholeNumbers ? Mathf.Round(m_value) : m_value;
+            set => Set(value, true);
+        }
+
+        public float normalizedValue
+        {
+            get => Mathf.Approximately(m_minValue, m_maxValue) ? 0f : Mathf.InverseLerp(m_minValue, m_maxValue, value);
+            set => this.value = Mathf.Lerp(m_minValue, m_maxValue, value);
+        }
+
+        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
+
+        private void Set(float input, bool notify)
+        {
+            float v = Mathf.Clamp(input, Mathf.Min(m_minValue, m_maxValue), Mathf.Max(m_minValue, m_maxValue));
+            if (m_wholeNumbers)
+            {
+                v = Mathf.Round(v);
+            }
+            if (m_value == v)
+            {
+                return;
+            }
+            m_value = v;
+            if (notify)
+            {
+                m_onValueChanged.Invoke(v);
+            }
+        }
+    }
+}
