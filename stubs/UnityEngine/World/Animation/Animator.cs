@@ -12,10 +12,6 @@ namespace UnityEngine
 
         public float length { get; internal set; }
 
-        public int shortNameHash => m_name == null ? 0 : Animator.StringToHash(m_name);
-
-        public bool loop { get; internal set; }
-
         public bool IsName(string name) => m_name != null && m_name == name;
     }
 
@@ -150,7 +146,6 @@ namespace UnityEngine
             {
                 m_name = s.name,
                 length = s.length,
-                loop = s.loop,
                 normalizedTime = m_current == null ? 0f : m_loops + m_time / s.length,
             };
         }

@@ -7,17 +7,11 @@ namespace UnityEngine
         {
         }
 
-        public int samples { get; private set; }
-
-        public int channels { get; private set; }
-
-        public int frequency { get; private set; }
-
         /// <summary>Seconds: samples / frequency.</summary>
-        public float length => frequency > 0 ? (float)samples / frequency : 0f;
+        public float length { get; private set; }
 
         /// <summary>A blank clip (the host's placeholder for art it does not have), as Unity's AudioClip.Create.</summary>
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+            new AudioClip { name = name, length = frequency > 0 ? (float)lengthSamples / frequency : 0f };
     }
 }

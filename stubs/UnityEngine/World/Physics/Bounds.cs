@@ -24,12 +24,6 @@ namespace UnityEngine
             set => m_extents = value * 0.5f;
         }
 
-        public Vector3 extents
-        {
-            get => m_extents;
-            set => m_extents = value;
-        }
-
         public Vector3 min => m_center - m_extents;
 
         public Vector3 max => m_center + m_extents;
@@ -39,9 +33,6 @@ namespace UnityEngine
             m_extents = (max - min) * 0.5f;
             m_center = min + m_extents;
         }
-
-        public bool Contains(Vector3 point) =>
-            point.x >= min.x && point.x <= max.x && point.y >= min.y && point.y <= max.y && point.z >= min.z && point.z <= max.z;
 
         public override string ToString() => $"Center: {m_center}, Extents: {m_extents}";
     }

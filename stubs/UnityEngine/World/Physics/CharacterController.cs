@@ -15,34 +15,23 @@ namespace UnityEngine
 
     public class ControllerColliderHit
     {
-        internal ControllerColliderHit(CharacterController controller, Collider collider, Vector3 point, Vector3 normal,
-            Vector3 moveDirection, float moveLength)
+        internal ControllerColliderHit(Collider collider, Vector3 point, Vector3 normal, Vector3 moveDirection)
         {
-            this.controller = controller;
             this.collider = collider;
             this.point = point;
             this.normal = normal;
             this.moveDirection = moveDirection;
-            this.moveLength = moveLength;
         }
-
-        public CharacterController controller { get; }
 
         public Collider collider { get; }
 
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
-
         public GameObject gameObject => collider != null ? collider.gameObject : null;
-
-        public Transform transform => collider != null ? collider.transform : null;
 
         public Vector3 point { get; }
 
         public Vector3 normal { get; }
 
         public Vector3 moveDirection { get; }
-
-        public float moveLength { get; }
     }
 
     /// <summary>
@@ -99,8 +88,6 @@ namespace UnityEngine
         public Vector3 velocity => m_velocity;
 
         public bool isGrounded => (m_flags & CollisionFlags.Below) != 0;
-
-        public CollisionFlags collisionFlags => m_flags;
 
         internal override Shape ComputeShape()
         {
@@ -183,7 +170,7 @@ namespace UnityEngine
                     if (!hits.Exists(h => h.collider == hitCollider))
                     {
                         Vector3 contact = Geo.Closest(others[which].shape, ContactOnCapsule(self.Moved(offset), normal));
-                        hits.Add(new ControllerColliderHit(this, hitCollider, contact, normal, moveDir, motion.magnitude));
+                        hits.Add(new ControllerColliderHit(hitCollider, contact, normal, moveDir));
                     }
                 }
             }

@@ -10,7 +10,6 @@ namespace UnityEngine
     {
         private float m_fieldOfView = 60f;
         private float m_nearClipPlane = 0.3f;
-        private float m_farClipPlane = 1000f;
 
         /// <summary>Vertical field of view in degrees.</summary>
         public float fieldOfView
@@ -23,12 +22,6 @@ namespace UnityEngine
         {
             get => m_nearClipPlane;
             set => m_nearClipPlane = value;
-        }
-
-        public float farClipPlane
-        {
-            get => m_farClipPlane;
-            set => m_farClipPlane = value;
         }
 
         public int pixelWidth => Screen.width;

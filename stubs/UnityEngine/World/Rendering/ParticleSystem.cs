@@ -1,10 +1,9 @@
-// Stand-in for UnityEngine.ParticleSystem: plays for main.duration seconds of scaled time (or on while looping); no particles.
+// Stand-in for UnityEngine.ParticleSystem: plays for main.duration seconds of scaled time; no particles.
 namespace UnityEngine
 {
     public class ParticleSystem : Component
     {
         private float m_duration = 5f;
-        private bool m_loop;
         private bool m_playing;
         private float m_time;
 
@@ -23,19 +22,11 @@ namespace UnityEngine
                 get => m_system.m_duration;
                 set => m_system.m_duration = Mathf.Max(0.05f, value);
             }
-
-            public bool loop
-            {
-                get => m_system.m_loop;
-                set => m_system.m_loop = value;
-            }
         }
 
         public MainModule main => new MainModule(this);
 
         public bool isPlaying => m_playing && gameObject.activeInHierarchy;
-
-        public float time => m_time;
 
         public void Play()
         {
@@ -61,14 +52,7 @@ namespace UnityEngine
             m_time += dt;
             if (m_time >= m_duration)
             {
-                if (m_loop)
-                {
-                    m_time %= m_duration;
-                }
-                else
-                {
-                    m_playing = false;
-                }
+                m_playing = false;
             }
         }
     }

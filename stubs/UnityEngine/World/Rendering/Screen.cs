@@ -10,22 +10,18 @@ namespace UnityEngine
 
         public static int height => s_height;
 
-        public static bool fullScreen { get; set; }
-
         /// <summary>Host: sets the size every Camera projects onto.</summary>
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             WorldLoop.Hook();
             s_width = Mathf.Max(1, width);
             s_height = Mathf.Max(1, height);
-            fullScreen = fullscreen;
         }
 
         internal static void ResetStatics()
         {
             s_width = 1920;
             s_height = 1080;
-            fullScreen = false;
         }
     }
 }

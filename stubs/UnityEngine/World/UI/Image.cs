@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.Graphic and UnityEngine.UI.Image: colour, raycast target and fill amount.
+// Stand-in for UnityEngine.UI.Graphic and UnityEngine.UI.Image: colour and fill amount.
 namespace UnityEngine.UI
 {
     public class Graphic : MonoBehaviour
@@ -10,8 +10,6 @@ namespace UnityEngine.UI
             get => m_color;
             set => m_color = value;
         }
-
-        public bool raycastTarget { get; set; } = true;
     }
 
     public class Image : Graphic

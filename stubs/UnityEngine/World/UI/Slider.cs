@@ -68,12 +68,6 @@ namespace UnityEngine.UI
             set => Set(value, true);
         }
 
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(m_minValue, m_maxValue) ? 0f : Mathf.InverseLerp(m_minValue, m_maxValue, value);
-            set => this.value = Mathf.Lerp(m_minValue, m_maxValue, value);
-        }
-
         public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 
         private void Set(float input, bool notify)
