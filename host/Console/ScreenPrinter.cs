@@ -51,7 +51,10 @@ namespace Host
                 if (canvas != null && lines.TryGetValue(canvas, out List<string> list)) list.Add(line);
             }
 
+            // Button labels print with their button, and the dialogue line on its own line.
             var labelled = new HashSet<TextMeshProUGUI>();
+            DialogueBox box = DialogueBox.Instance;
+            if (box != null && box.IsDialogueRunning && box.textLabel != null) labelled.Add(box.textLabel);
             foreach (Button button in UiQuery.Visible<Button>())
             {
                 string line = "button " + button.name;
@@ -94,6 +97,7 @@ namespace Host
 
             foreach (Canvas canvas in canvases)
             {
+                if (lines[canvas].Count == 0) continue;
                 float alpha = UiQuery.Alpha(canvas.transform);
                 string fade = alpha < 0.999f ? $" (alpha {Num(alpha)})" : "";
                 output.WriteLine($"canvas {canvas.name}{fade}");
@@ -103,11 +107,14 @@ namespace Host
 
         private static string Disabled(Behaviour control) => UiQuery.IsUsable(control) ? "" : " (disabled)";
 
-        /// <summary>Only images drawn as filled show a fill value; the type is read by name.</summary>
+        /// <summary>
+        /// Images drawn as filled show their fill. The Image stand-in has no type, so there a fill
+        /// shows once it is below one; a stand-in with a type is read by name.
+        /// </summary>
         private static bool IsFilled(Image image)
         {
             object type = Peek.Get<object>(image, "type");
-            return type != null && type.ToString() == "Filled";
+            return type != null ? type.ToString() == "Filled" : image.fillAmount < 0.999f;
         }
 
         private static void PrintDialogue(TextWriter output)
@@ -120,7 +127,11 @@ namespace Host
         private static void PrintCameraAndMusic(TextWriter output)
         {
             CinemachineCamera active = CinemachineCamera.Active;
-            output.WriteLine("camera: " + (active != null ? active.name : "none"));
+            Camera main = Camera.main;
+            string camera = active != null ? active.name
+                : main != null ? $"{main.name} at {Vec(main.transform.position)} (no virtual camera)"
+                : "none";
+            output.WriteLine("camera: " + camera);
 
             List<string> music = Engine.Components<AudioSource>()
                 .Where(s => s.enabled && s.isPlaying && s.loop && s.clip != null)
@@ -178,8 +189,14 @@ namespace Host
 
         private static string Num(float value) => value.ToString("0.##", CultureInfo.InvariantCulture);
 
-        private static string Vec(Vector3 v) =>
-            string.Format(CultureInfo.InvariantCulture, "({0:0.0}, {1:0.0}, {2:0.0})", v.x, v.y, v.z);
+        private static string Vec(Vector3 v) => $"({Coord(v.x)}, {Coord(v.y)}, {Coord(v.z)})";
+
+        private static string Coord(float value)
+        {
+            double rounded = Math.Round(value, 1);
+            if (rounded == 0) rounded = 0; // no "-0.0"
+            return rounded.ToString("0.0", CultureInfo.InvariantCulture);
+        }
 
         private static string OneLine(string text) =>
             string.Join(" / ", text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)).Trim();

@@ -65,8 +65,30 @@ namespace Host
         public static IEnumerable<T> Usable<T>() where T : Behaviour =>
             Engine.Components<T>().Where(IsUsable);
 
-        public static bool Named(Component component, string name) =>
-            string.Equals(component.name, name, StringComparison.OrdinalIgnoreCase);
+        /// <summary>
+        /// The object's name, any case. A name with slashes names the object and then ancestors
+        /// above it in order, e.g. "DialogueBox/Continue" when two buttons share a name.
+        /// </summary>
+        public static bool Named(Component component, string name)
+        {
+            string[] parts = name.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0) return false;
+            Transform t = component.transform;
+            if (!SameName(t, parts[parts.Length - 1])) return false;
+            for (int i = parts.Length - 2; i >= 0; i--)
+            {
+                do
+                {
+                    t = t.parent;
+                }
+                while (t != null && !SameName(t, parts[i]));
+                if (t == null) return false;
+            }
+            return true;
+        }
+
+        private static bool SameName(Transform t, string name) =>
+            string.Equals(t.name, name, StringComparison.OrdinalIgnoreCase);
 
         /// <summary>The nearest Canvas above (or on) the component.</summary>
         public static Canvas CanvasOf(Component component)

@@ -1,13 +1,15 @@
-// Scene 1: the game. Three halls on one flat ground (level 1 around z 0, level 2 around z 60,
-// level 3 around z 120), the UI, cameras, spawner, traps, the player and the boss.
+// Scene 1: the game. Three halls on one flat ground (level 1 around z 0, level 2 around z 40,
+// level 3 around z 80), the UI, cameras, spawner, traps, the player and the boss.
 //
 // What persists: UIManager, CameraManager and SpawnerDirector call DontDestroyOnLoad, so their
 // roots survive Retry, Restart and Delete save. Each root therefore holds everything it refers
 // to: the screens under UIManager, the virtual cameras and the main camera under CameraManager,
 // the wave scenarios with their points and gate (and the LevelProgressTracker the HUD's level
 // bar listens to) under SpawnerDirector. A reload builds these roots again; the copies destroy
-// themselves in Awake. Everything else (GameBootstrap, the player, the boss, the level and its
-// singletons) is rebuilt, so a reload starts a fresh state machine.
+// themselves in Awake. Everything else (the player, the boss, the level and its singletons) is
+// rebuilt. GameBootstrap stays on a root of its own that goes with the scene: a reload then
+// starts a fresh state machine with a fresh cancellation token, instead of the second-instance
+// path that would keep the old machine and the token a death has cancelled.
 using Boss;
 using CameraManagement;
 using CameraShake;
@@ -31,8 +33,8 @@ namespace Host
     internal static class GameScene
     {
         public static readonly Vector3 Level1 = new Vector3(0f, 0f, 0f);
-        public static readonly Vector3 Level2 = new Vector3(0f, 0f, 60f);
-        public static readonly Vector3 Level3 = new Vector3(0f, 0f, 120f);
+        public static readonly Vector3 Level2 = new Vector3(0f, 0f, 40f);
+        public static readonly Vector3 Level3 = new Vector3(0f, 0f, 80f);
 
         public static void Build()
         {
@@ -91,7 +93,7 @@ namespace Host
             SpawnPoint l1West = Point(p, "lvl1_spawn_west", Level1 + new Vector3(-13f, 0f, 4f));
             SpawnPoint l1East = Point(p, "lvl1_spawn_east", Level1 + new Vector3(13f, 0f, 4f));
             SpawnPoint l1North = Point(p, "lvl1_spawn_north", Level1 + new Vector3(0f, 0f, 13f));
-            SpawnPoint l2Far = Point(p, "lvl2_w1_spawn", Level2 + new Vector3(0f, 0f, 30f));
+            SpawnPoint l2Far = Point(p, "lvl2_w1_spawn", Level2 + new Vector3(-26f, 0f, 6f));
             Transform l2RallyA = Kit.Child(p, "lvl2_w1_rally_a", Level2 + new Vector3(-5f, 0f, 12f)).transform;
             Transform l2RallyB = Kit.Child(p, "lvl2_w1_rally_b", Level2 + new Vector3(5f, 0f, 12f)).transform;
             SpawnPoint l2West = Point(p, "lvl2_spawn_west", Level2 + new Vector3(-14f, 0f, -2f));
@@ -100,7 +102,7 @@ namespace Host
             SpawnPoint l3East = Point(p, "lvl3_spawn_east", Level3 + new Vector3(16f, 0f, 2f));
 
             // Held by lvl2_w2 and lvl2_w3: lowered while they run, raised when the last ends.
-            LevelGate exit = Gate(root, "lvl2_exit_gate", Level2 + new Vector3(0f, 1.5f, 40f), new Vector3(8f, 3f, 1f), true);
+            LevelGate exit = Gate(root, "lvl2_exit_gate", Level2 + new Vector3(0f, 1.5f, 20f), new Vector3(8f, 3f, 1f), true);
 
             Wave(waves, "lvl1_w1", false, null,
                 Step(new[] { Melee, Melee, Melee, Melee }, FormationType.Square, l1Gate, 2f, l1Rally));
@@ -301,9 +303,12 @@ namespace Host
             Vcam(root, "lvl3_cutscene_cam", Level3 + new Vector3(0f, 6f, -4f), Level3 + new Vector3(0f, 2f, 10f));
             Vcam(root, "lvl3_gp_cam", Level3 + up, Level3);
 
-            GameObject main = Kit.Child(root, "Main Camera", Level1 + up);
+            // The game view: one camera above the middle hall, looking straight down with +z to the
+            // screen's right. It sees all three halls, each point within the 100 units the game's
+            // pointer rays reach.
+            GameObject main = Kit.Child(root, "Main Camera", new Vector3(0f, 75f, 40f));
             main.tag = "MainCamera";
-            main.transform.rotation = Quaternion.LookRotation(-up);
+            main.transform.rotation = Quaternion.LookRotation(Vector3.down, Vector3.left);
             main.AddComponent<Camera>().fieldOfView = 60f;
             root.Add<CameraManager>();
         }
@@ -319,7 +324,7 @@ namespace Host
 
         // ---- The halls -----------------------------------------------------------------------
 
-        public static void Ground(GameObject parent, float length = 190f, float centerZ = 60f)
+        public static void Ground(GameObject parent, float length = 130f, float centerZ = 40f)
         {
             int ground = LayerMask.NameToLayer("Ground");
             int wall = LayerMask.NameToLayer("Obstacle");
@@ -335,8 +340,8 @@ namespace Host
         {
             GameObject gates = Kit.Child(level, "Gates");
             Gate(gates, "lvl1_in_gate", Level1 + new Vector3(-18f, 1.5f, 0f), new Vector3(1f, 3f, 8f));
-            Gate(gates, "lvl1_gate", Level1 + new Vector3(0f, 1.5f, 20f), new Vector3(8f, 3f, 1f));
-            Gate(gates, "lvl2_in_gate", Level2 + new Vector3(0f, 1.5f, -20f), new Vector3(8f, 3f, 1f));
+            Gate(gates, "lvl1_gate", Level1 + new Vector3(0f, 1.5f, 18.5f), new Vector3(8f, 3f, 1f));
+            Gate(gates, "lvl2_in_gate", Level2 + new Vector3(0f, 1.5f, -18.5f), new Vector3(8f, 3f, 1f));
             Gate(gates, "lvl2_turret_gate", Level2 + new Vector3(0f, 1.5f, 17f), new Vector3(16f, 3f, 1f));
             Gate(gates, "BOSS_TURRETS", Level3 + new Vector3(0f, 1.5f, 17f), new Vector3(24f, 3f, 1f));
             // The statue stands in the first hall; raising it brings it down.
@@ -394,11 +399,11 @@ namespace Host
             Activable s3 = Spikes(t, "lvl3_spikes_c", Level3 + new Vector3(0f, 0f, 4f), victims);
             Activable c3 = Column(t, "lvl3_column", Level3 + new Vector3(-8f, 0f, 6f), victims);
             Activable fake = Spikes(t, "lvl3_spikes_fake", Level3 + new Vector3(8f, 0f, 6f), victims);
-            Activable bossA = Turret(t, "boss_turret_a", Level3 + new Vector3(-10f, 0f, 19f), true, 3f);
-            Activable bossB = Turret(t, "boss_turret_b", Level3 + new Vector3(10f, 0f, 19f), true, 3f);
+            Activable bossA = Turret(t, "boss_turret_a", Level3 + new Vector3(-10f, 0f, 19f), true, 2f, 40, 1.5f);
+            Activable bossB = Turret(t, "boss_turret_b", Level3 + new Vector3(10f, 0f, 19f), true, 2f, 40, 1.5f);
             Scenario(t, "floor_traps", true, false, (1.5f, new[] { s1, s3 }), (1.5f, new[] { s2 }), (2f, new[] { c3 }));
             Scenario(t, "fake_floor", true, true, (1f, new[] { fake }));
-            Scenario(t, "brut_doom", true, false, (2f, new[] { bossA }), (2f, new[] { bossB }));
+            Scenario(t, "brut_doom", true, false, (3f, new[] { bossA }), (3f, new[] { bossB }));
         }
 
         private static void Scenario(GameObject parent, string name, bool loop, bool fake,
@@ -413,14 +418,15 @@ namespace Host
         }
 
         /// <summary>A turret on a stand; it fires the boss's straight shot from its muzzle.</summary>
-        private static Activable Turret(GameObject parent, string name, Vector3 position, bool refuseImpulse, float onFor)
+        private static Activable Turret(GameObject parent, string name, Vector3 position, bool refuseImpulse, float onFor,
+            int damage = 60, float interval = 1.2f)
         {
             GameObject go = Kit.Child(parent, name, position);
             Kit.Box(go, new Vector3(1.2f, 1.6f, 1.2f), new Vector3(0f, 0.8f, 0f));
             GameObject head = Kit.Child(go, "Head", new Vector3(0f, 1.2f, 0f));
             GameObject muzzle = Kit.Child(head, "Muzzle", new Vector3(0f, 0f, 1.1f));
             return go.Add<TurretController>("rotor", head.transform, "muzzle", muzzle.transform,
-                "projectilePrefab", Prefabs.Current.BossShot, "fireInterval", 1.2f, "damage", 100,
+                "projectilePrefab", Prefabs.Current.BossShot, "fireInterval", interval, "damage", damage,
                 "activeDuration", onFor, "blockRaycastActivation", refuseImpulse);
         }
 
@@ -517,7 +523,8 @@ namespace Host
             GameObject fire = Kit.Child(visual, "FirePoint", new Vector3(0f, 2.2f, 1.6f));
             var attack = visual.Add<BossAttackController>("projectilePrefab", Prefabs.Current.BossShot,
                 "arcProjectilePrefab", Prefabs.Current.BossShell, "firePoint", fire.transform,
-                "burstDamage", 150, "autoDamage", 100, "singleShotDamage", 250, "jumpDamage", 300,
+                "burstDamage", 100, "autoDamage", 60, "singleShotDamage", 150, "jumpDamage", 200,
+                "jumpUpwardForce", 0.4f, "jumpKnockbackForce", 8f,
                 "animController", wrapper, "movement", movement, "selfTransform", root.transform,
                 "aoeMask", Kit.Mask("Player", "Enemy"));
             root.Add<BossBrain>("movement", movement, "animController", wrapper, "attackController", attack,

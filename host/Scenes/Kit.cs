@@ -128,17 +128,12 @@ namespace Host
             return button;
         }
 
-        public static Slider Slider(GameObject parent, string name, float value, params System.Type[] extra)
+        public static Slider Slider(GameObject parent, string name, float value)
         {
-            GameObject go = Ui(parent, name);
-            var slider = go.AddComponent<Slider>();
+            var slider = Ui(parent, name).AddComponent<Slider>();
             slider.minValue = 0f;
             slider.maxValue = 1f;
             slider.value = value;
-            foreach (System.Type t in extra)
-            {
-                go.AddComponent(t);
-            }
             return slider;
         }
     }

@@ -48,7 +48,8 @@ namespace Host
 
             go = Template("BossArcProjectile", "Projectile");
             Kit.Sphere(go, 0.3f, true);
-            BossShell = go.Add<BossArcProjectile>("aoeRadius", 3f, "mask", Kit.Mask("Player", "Enemy"));
+            BossShell = go.Add<BossArcProjectile>("aoeRadius", 3f, "upwardForce", 0.4f, "knockbackForce", 6f,
+                "mask", Kit.Mask("Player", "Enemy"));
 
             go = Template("ImpulseProjectile", "Projectile");
             Impulse = go.Add<ImpulseProjectile>("speed", 25f, "activationRadius", 1.5f);
@@ -111,17 +112,17 @@ namespace Host
                     .State("hit", 0.3f, RangedEnemyAnimatorController.HitTrigger);
                 GameObject firePoint = Kit.Child(visual, "FirePoint", new Vector3(0f, 1.4f, 0.9f));
                 var attack = visual.Add<RangedEnemyAttackController>("projectilePrefab", RangedShot,
-                    "firePoint", firePoint.transform, "damage", 150);
+                    "firePoint", firePoint.transform, "damage", 100);
                 var wrapper = visual.Add<RangedEnemyAnimatorController>("animator", animator);
                 root.Add<RangedEnemyBrain>("movement", movement, "health", health, "animator", wrapper,
-                    "attackController", attack, "damage", 150);
+                    "attackController", attack, "damage", 100);
             }
             else
             {
                 animator.State("attack", 1f, MeleeEnemyAnimatorController.AttackTrigger,
                         (0.05f, "AttackPreparationStart"), (0.55f, "Hit"))
                     .State("hit", 0.35f, MeleeEnemyAnimatorController.HitTrigger);
-                var attack = visual.Add<MeleeAttackController>("attackDamage", 100, "attackLayer", Kit.Mask("Player"));
+                var attack = visual.Add<MeleeAttackController>("attackDamage", 80, "attackLayer", Kit.Mask("Player"));
                 var wrapper = visual.Add<MeleeEnemyAnimatorController>("animator", animator);
                 root.Add<MeleeEnemyBrain>("movement", movement, "health", health, "animator", wrapper,
                     "attackController", attack);
