@@ -164,10 +164,11 @@ namespace Enemy
                 return;
             }
 
-            // While stunned, Tick is skipped so the knockback push is not overridden by AI
-            // movement.
+            // While stunned, the AI is skipped so the knockback push is not overridden by AI
+            // movement; Tick still runs so the stun counts down and ends.
             if(movement.IsStunned)
             {
+                movement.Tick(Time.deltaTime);
                 return;
             }
 

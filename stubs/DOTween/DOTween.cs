@@ -69,10 +69,10 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T SetUpdate<T>(this T t, UpdateType updateType, bool isIndependentUpdate = false) where T : Tween
+        public static T SetUpdate<T>(this T t, UpdateType updateType) where T : Tween
         {
             t.updateType = updateType;
-            t.isIndependentUpdate = isIndependentUpdate;
+            t.isIndependentUpdate = false;
             return t;
         }
 

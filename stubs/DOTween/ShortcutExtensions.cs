@@ -25,14 +25,11 @@ namespace DG.Tweening
                 p => target.fillAmount = from + (endValue - from) * p);
         }
 
-        public static Tweener DOValue(this Slider target, float endValue, float duration, bool snapping = false)
+        public static Tweener DOValue(this Slider target, float endValue, float duration)
         {
             float from = 0f;
-            return new Tweener(duration, target, () => from = target.value, p =>
-            {
-                float v = from + (endValue - from) * p;
-                target.value = snapping ? Mathf.Round(v) : v;
-            });
+            return new Tweener(duration, target, () => from = target.value,
+                p => target.value = from + (endValue - from) * p);
         }
 
         public static Tweener DOMove(this Transform target, Vector3 endValue, float duration)
@@ -75,34 +72,33 @@ namespace DG.Tweening
         }
 
         /// <summary>
-        /// Shakes the scale out to start + punch and back, swinging past the start by elasticity
-        /// with shrinking amplitude, and ends at the start scale. The swings are (int)(vibrato *
-        /// duration) equal segments, at least two.
+        /// Shakes the scale out to start + punch and back, swinging past the start with shrinking
+        /// amplitude, and ends at the start scale. The swings are (int)(vibrato * duration) equal
+        /// segments, at least two.
         /// </summary>
-        public static Tweener DOPunchScale(this Transform target, Vector3 punch, float duration, int vibrato = 10, float elasticity = 1f)
+        public static Tweener DOPunchScale(this Transform target, Vector3 punch, float duration, int vibrato = 10)
         {
             int segments = System.Math.Max(2, (int)(vibrato * duration));
-            elasticity = Mathf.Clamp01(elasticity);
             Vector3 from = default;
             return new Tweener(duration, target, () => from = target.localScale, p =>
             {
                 float pos = p * segments;
                 int k = System.Math.Min((int)pos, segments - 1);
-                float a = PunchPoint(k, segments, elasticity);
-                float b = PunchPoint(k + 1, segments, elasticity);
+                float a = PunchPoint(k, segments);
+                float b = PunchPoint(k + 1, segments);
                 target.localScale = from + punch * (a + (b - a) * (pos - k));
             });
         }
 
-        /// <summary>Offset, as a fraction of punch, at segment boundary k of n: 0, 1, -e(n-2)/(n-1), ..., 0.</summary>
-        private static float PunchPoint(int k, int n, float elasticity)
+        /// <summary>Offset, as a fraction of punch, at segment boundary k of n: 0, 1, -(n-2)/(n-1), ..., 0.</summary>
+        private static float PunchPoint(int k, int n)
         {
             if (k <= 0 || k >= n)
             {
                 return 0f;
             }
             float amplitude = (float)(n - k) / (n - 1);
-            return k % 2 == 1 ? amplitude : -amplitude * elasticity;
+            return k % 2 == 1 ? amplitude : -amplitude;
         }
     }
 }

@@ -33,16 +33,11 @@ namespace DG.Tweening
         /// <summary>Moves the tween to a time position (0..Duration); false if its target is gone.</summary>
         internal abstract bool Goto(float time);
 
-        /// <summary>Stops the tween; with complete it first jumps to the end and calls OnComplete.</summary>
-        public void Kill(bool complete = false)
+        /// <summary>Stops the tween.</summary>
+        public void Kill()
         {
             if (killed || parent != null)
             {
-                return;
-            }
-            if (complete)
-            {
-                TweenManager.Finish(this);
                 return;
             }
             killed = true;

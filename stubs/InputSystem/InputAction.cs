@@ -8,13 +8,10 @@ namespace UnityEngine.InputSystem
     {
         Value,
         Button,
-        PassThrough,
     }
 
     public enum InputActionPhase
     {
-        Disabled,
-        Waiting,
         Started,
         Performed,
         Canceled,
@@ -24,7 +21,7 @@ namespace UnityEngine.InputSystem
     /// An action bound to device controls. While enabled it is evaluated at each frame start,
     /// after the devices latch: a Button goes started+performed on a press and canceled on the
     /// release; a Value goes started+performed when it leaves zero, performed on each change and
-    /// canceled when it returns to zero; a PassThrough is performed on every change.
+    /// canceled when it returns to zero.
     /// </summary>
     public class InputAction
     {
@@ -34,12 +31,10 @@ namespace UnityEngine.InputSystem
         private bool _inProgress;
 
         public InputAction(string name = null, InputActionType type = InputActionType.Value,
-            string binding = null, string interactions = null, string processors = null,
-            string expectedControlType = null)
+            string binding = null)
         {
             this.name = name;
             this.type = type;
-            phase = InputActionPhase.Disabled;
             if (!string.IsNullOrEmpty(binding))
             {
                 AddBindingPath(binding);
@@ -54,8 +49,6 @@ namespace UnityEngine.InputSystem
 
         public bool enabled { get; private set; }
 
-        public InputActionPhase phase { get; private set; }
-
         public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;
         public event Action<CallbackContext> canceled;
@@ -67,7 +60,6 @@ namespace UnityEngine.InputSystem
                 return;
             }
             enabled = true;
-            phase = InputActionPhase.Waiting;
             _inProgress = false;
             _value = Vector2.zero;
             InputRuntime.Register(this);
@@ -87,12 +79,9 @@ namespace UnityEngine.InputSystem
                 Raise(InputActionPhase.Canceled);
             }
             enabled = false;
-            phase = InputActionPhase.Disabled;
             _value = Vector2.zero;
             InputRuntime.Unregister(this);
         }
-
-        public TValue ReadValue<TValue>() where TValue : struct => Convert<TValue>(_value, _valueIsVector);
 
         public override string ToString() => actionMap != null ? $"{actionMap.name}/{name}" : name;
 
@@ -112,7 +101,6 @@ namespace UnityEngine.InputSystem
             enabled = false;
             _inProgress = false;
             _value = Vector2.zero;
-            phase = InputActionPhase.Disabled;
         }
 
         /// <summary>Runs once per frame while enabled, after the devices latched.</summary>
@@ -145,22 +133,13 @@ namespace UnityEngine.InputSystem
             }
             _valueIsVector = isVector;
 
-            switch (type)
+            if (type == InputActionType.Button)
             {
-                case InputActionType.Button:
-                    EvaluateButton(value, down, pressEdge, releaseEdge);
-                    break;
-                case InputActionType.Value:
-                    EvaluateValue(value, magnitude > 0f);
-                    break;
-                default:
-                    if (value != _value)
-                    {
-                        _value = value;
-                        Raise(InputActionPhase.Performed);
-                        phase = InputActionPhase.Waiting;
-                    }
-                    break;
+                EvaluateButton(value, down, pressEdge, releaseEdge);
+            }
+            else
+            {
+                EvaluateValue(value, magnitude > 0f);
             }
         }
 
@@ -224,15 +203,10 @@ namespace UnityEngine.InputSystem
             _inProgress = false;
             _value = Vector2.zero;
             Raise(InputActionPhase.Canceled);
-            if (enabled)
-            {
-                phase = InputActionPhase.Waiting;
-            }
         }
 
         private void Raise(InputActionPhase callbackPhase)
         {
-            phase = callbackPhase;
             var context = new CallbackContext(this, callbackPhase, _value, _valueIsVector);
             Action<CallbackContext> handler = callbackPhase switch
             {

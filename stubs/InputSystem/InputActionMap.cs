@@ -16,23 +16,11 @@ namespace UnityEngine.InputSystem
 
         public string name { get; }
 
-        public IReadOnlyList<InputAction> actions => _actions;
-
         /// <summary>True while any of its actions is enabled, as in Unity.</summary>
         public bool enabled => _actions.Exists(a => a.enabled);
 
-        public InputAction this[string actionNameOrId] =>
-            FindAction(actionNameOrId) ?? throw new KeyNotFoundException($"No action '{actionNameOrId}' in map '{name}'");
-
-        public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false)
-        {
-            InputAction found = _actions.Find(a => string.Equals(a.name, actionNameOrId, StringComparison.OrdinalIgnoreCase));
-            if (found == null && throwIfNotFound)
-            {
-                throw new ArgumentException($"No action '{actionNameOrId}' in map '{name}'", nameof(actionNameOrId));
-            }
-            return found;
-        }
+        public InputAction FindAction(string actionNameOrId) =>
+            _actions.Find(a => string.Equals(a.name, actionNameOrId, StringComparison.OrdinalIgnoreCase));
 
         public void Enable()
         {
@@ -61,12 +49,11 @@ namespace UnityEngine.InputSystem
         }
     }
 
-    /// <summary>Building maps and bindings in code. Interactions, processors and groups are ignored.</summary>
+    /// <summary>Building maps and bindings in code.</summary>
     public static class InputActionSetupExtensions
     {
         public static InputAction AddAction(this InputActionMap map, string name,
-            InputActionType type = default, string binding = null, string interactions = null,
-            string processors = null, string groups = null, string expectedControlLayout = null)
+            InputActionType type = default, string binding = null)
         {
             if (map.FindAction(name) != null)
             {
@@ -77,16 +64,8 @@ namespace UnityEngine.InputSystem
             return action;
         }
 
-        /// <summary>Binds one control path, e.g. "&lt;Keyboard&gt;/space"; unknown devices bind nothing.</summary>
-        public static void AddBinding(this InputAction action, string path, string interactions = null,
-            string processors = null, string groups = null)
-        {
-            action.AddBindingPath(path);
-        }
-
         /// <summary>Starts a composite ("2DVector"); its parts are added with With.</summary>
-        public static CompositeSyntax AddCompositeBinding(this InputAction action, string composite,
-            string interactions = null, string processors = null)
+        public static CompositeSyntax AddCompositeBinding(this InputAction action, string composite)
         {
             return new CompositeSyntax(action.AddComposite(composite));
         }
@@ -101,7 +80,7 @@ namespace UnityEngine.InputSystem
             }
 
             /// <summary>Adds a part ("Up", "Down", "Left", "Right") bound to a control path.</summary>
-            public CompositeSyntax With(string name, string binding, string groups = null, string processors = null)
+            public CompositeSyntax With(string name, string binding)
             {
                 _binding.AddPart(name, binding);
                 return this;

@@ -31,16 +31,6 @@ namespace UnityEngine.InputSystem
 
         public override string ToString() => $"/{device.name}/{name}";
     }
-
-    public abstract class InputControl<TValue> : InputControl where TValue : struct
-    {
-        internal InputControl(InputDevice device, string name)
-            : base(device, name)
-        {
-        }
-
-        public abstract TValue ReadValue();
-    }
 }
 
 namespace UnityEngine.InputSystem.Controls
@@ -49,7 +39,7 @@ namespace UnityEngine.InputSystem.Controls
     /// A button: the host sets it down or up between frames; at the frame start the press and
     /// release edges since the last frame become this frame's wasPressed/wasReleased.
     /// </summary>
-    public class ButtonControl : InputControl<float>
+    public class ButtonControl : InputControl
     {
         private bool _raw;
         private bool _pressedSinceLatch;
@@ -66,7 +56,7 @@ namespace UnityEngine.InputSystem.Controls
 
         public bool wasReleasedThisFrame { get; private set; }
 
-        public override float ReadValue() => isPressed ? 1f : 0f;
+        public float ReadValue() => isPressed ? 1f : 0f;
 
         internal override float Magnitude => isPressed ? 1f : 0f;
 
@@ -113,20 +103,17 @@ namespace UnityEngine.InputSystem.Controls
 
     public class KeyControl : ButtonControl
     {
-        internal KeyControl(Keyboard keyboard, Key key, string name)
+        internal KeyControl(Keyboard keyboard, string name)
             : base(keyboard, name)
         {
-            keyCode = key;
         }
-
-        public Key keyCode { get; }
     }
 
     /// <summary>
     /// A 2D value. Absolute controls (position) latch the last value set; accumulating controls
     /// (delta) latch the sum of the changes since the last frame and then start again from zero.
     /// </summary>
-    public class Vector2Control : InputControl<Vector2>
+    public class Vector2Control : InputControl
     {
         private readonly bool _accumulates;
         private Vector2 _raw;
@@ -138,7 +125,7 @@ namespace UnityEngine.InputSystem.Controls
             _accumulates = accumulates;
         }
 
-        public override Vector2 ReadValue() => _value;
+        public Vector2 ReadValue() => _value;
 
         internal override float Magnitude => _value.magnitude;
 

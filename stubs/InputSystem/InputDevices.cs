@@ -8,7 +8,6 @@ namespace UnityEngine.InputSystem
     /// <summary>The keys the game reads and the host types.</summary>
     public enum Key
     {
-        None = 0,
         Space,
         Enter,
         Escape,
@@ -77,12 +76,8 @@ namespace UnityEngine.InputSystem
         {
             foreach (Key key in Enum.GetValues(typeof(Key)))
             {
-                if (key == Key.None)
-                {
-                    continue;
-                }
                 string controlName = key.ToString().ToLowerInvariant();
-                _keys[key] = Add(new KeyControl(this, key, controlName));
+                _keys[key] = Add(new KeyControl(this, controlName));
             }
             Alias("return", _keys[Key.Enter]);
         }
@@ -98,9 +93,6 @@ namespace UnityEngine.InputSystem
 
         public KeyControl this[Key key] => _keys[key];
 
-        public KeyControl spaceKey => _keys[Key.Space];
-        public KeyControl enterKey => _keys[Key.Enter];
-        public KeyControl escapeKey => _keys[Key.Escape];
         public KeyControl aKey => _keys[Key.A];
         public KeyControl dKey => _keys[Key.D];
         public KeyControl kKey => _keys[Key.K];

@@ -98,18 +98,6 @@ namespace UnityEngine.InputSystem
             InputRuntime.Keyboard[key].Set(down);
         }
 
-        /// <summary>Presses or releases a key by name (case-insensitive); false if it is not a known key.</summary>
-        public static bool SetKey(string keyName, bool down)
-        {
-            InputRuntime.Ensure();
-            if (InputRuntime.Keyboard.FindControl(keyName ?? string.Empty) is Controls.KeyControl key)
-            {
-                key.Set(down);
-                return true;
-            }
-            return false;
-        }
-
         /// <summary>Moves the mouse to a screen position in pixels; the move adds to this frame's delta.</summary>
         public static void SetMousePosition(Vector2 screenPosition)
         {

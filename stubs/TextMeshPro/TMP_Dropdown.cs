@@ -13,21 +13,9 @@ namespace TMPro
         [SerializeField] private int m_Value;
         [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-        public List<OptionData> options
-        {
-            get => m_Options ??= new List<OptionData>();
-            set
-            {
-                m_Options = value ?? new List<OptionData>();
-                m_Value = Clamp(m_Value);
-            }
-        }
+        public List<OptionData> options => m_Options ??= new List<OptionData>();
 
-        public DropdownEvent onValueChanged
-        {
-            get => m_OnValueChanged ??= new DropdownEvent();
-            set => m_OnValueChanged = value;
-        }
+        public DropdownEvent onValueChanged => m_OnValueChanged ??= new DropdownEvent();
 
         /// <summary>The selected index, clamped to the options; setting a new one notifies onValueChanged.</summary>
         public int value
@@ -44,14 +32,6 @@ namespace TMPro
             {
                 options.Add(new OptionData(t));
             }
-        }
-
-        public void AddOptions(List<OptionData> data) => options.AddRange(data);
-
-        public void ClearOptions()
-        {
-            options.Clear();
-            m_Value = 0;
         }
 
         private void Set(int input, bool notify)
@@ -75,20 +55,12 @@ namespace TMPro
         {
             [SerializeField] private string m_Text;
 
-            public OptionData()
-            {
-            }
-
             public OptionData(string text)
             {
                 m_Text = text;
             }
 
-            public string text
-            {
-                get => m_Text;
-                set => m_Text = value;
-            }
+            public string text => m_Text;
         }
 
         [Serializable]

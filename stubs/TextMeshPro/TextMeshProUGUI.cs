@@ -1,10 +1,9 @@
 // Stand-in for TMPro.TextMeshProUGUI: a UI text label holding its string.
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TextMeshProUGUI : Graphic
+    public class TextMeshProUGUI : MonoBehaviour
     {
         [SerializeField] private string m_text = string.Empty;
 

@@ -11,8 +11,6 @@ namespace Cysharp.Threading.Tasks
     {
         /// <summary>Scaled frame time (Time.deltaTime).</summary>
         DeltaTime,
-        /// <summary>Unscaled frame time (Time.unscaledDeltaTime).</summary>
-        UnscaledDeltaTime,
         /// <summary>Real time; here the unscaled frame time too, so runs stay deterministic.</summary>
         Realtime
     }
@@ -41,19 +39,14 @@ namespace Cysharp.Threading.Tasks
 
         public Awaiter GetAwaiter() => new Awaiter(promise);
 
-        public static UniTask Delay(int millisecondsDelay, bool ignoreTimeScale = false,
-            PlayerLoopTiming delayTiming = PlayerLoopTiming.Update, CancellationToken cancellationToken = default,
-            bool cancelImmediately = false)
+        public static UniTask Delay(int millisecondsDelay)
         {
-            return Delay(TimeSpan.FromMilliseconds(millisecondsDelay), ignoreTimeScale, delayTiming, cancellationToken, cancelImmediately);
+            return Delay(TimeSpan.FromMilliseconds(millisecondsDelay));
         }
 
-        public static UniTask Delay(TimeSpan delayTimeSpan, bool ignoreTimeScale = false,
-            PlayerLoopTiming delayTiming = PlayerLoopTiming.Update, CancellationToken cancellationToken = default,
-            bool cancelImmediately = false)
+        public static UniTask Delay(TimeSpan delayTimeSpan, CancellationToken cancellationToken = default)
         {
-            var type = ignoreTimeScale ? DelayType.UnscaledDeltaTime : DelayType.DeltaTime;
-            return Delay(delayTimeSpan, type, delayTiming, cancellationToken, cancelImmediately);
+            return Delay(delayTimeSpan, DelayType.DeltaTime, PlayerLoopTiming.Update, cancellationToken);
         }
 
         public static UniTask Delay(TimeSpan delayTimeSpan, DelayType delayType,
@@ -68,14 +61,13 @@ namespace Cysharp.Threading.Tasks
         }
 
         /// <summary>Resumes in the first Update phase where the predicate is true (checked once per frame).</summary>
-        public static UniTask WaitUntil(Func<bool> predicate, PlayerLoopTiming timing = PlayerLoopTiming.Update,
-            CancellationToken cancellationToken = default, bool cancelImmediately = false)
+        public static UniTask WaitUntil(Func<bool> predicate, CancellationToken cancellationToken = default)
         {
             if (predicate == null)
             {
                 throw new ArgumentNullException(nameof(predicate));
             }
-            return UniTaskLoop.Register(new PredicateWaiter(predicate), cancellationToken, cancelImmediately);
+            return UniTaskLoop.Register(new PredicateWaiter(predicate), cancellationToken, false);
         }
 
         /// <summary>Resumes in the next Update phase.</summary>
@@ -85,9 +77,9 @@ namespace Cysharp.Threading.Tasks
         }
 
         /// <summary>Resumes in the next Update phase; the frame loop's tick always lies in a later frame step.</summary>
-        public static UniTask NextFrame(CancellationToken cancellationToken = default)
+        public static UniTask NextFrame()
         {
-            return UniTaskLoop.Register(new PredicateWaiter(null), cancellationToken, false);
+            return UniTaskLoop.Register(new PredicateWaiter(null), default, false);
         }
 
         public readonly struct Awaiter : ICriticalNotifyCompletion

@@ -109,8 +109,6 @@ namespace Cysharp.Threading.Tasks
 
         public bool TrySetResult() => promise.TrySetResult();
 
-        public bool TrySetCanceled(CancellationToken cancellationToken = default) => promise.TrySetCanceled(cancellationToken);
-
-        public bool TrySetException(Exception exception) => promise.TrySetException(exception);
+        public bool TrySetCanceled() => promise.TrySetCanceled();
     }
 }

@@ -35,8 +35,6 @@ namespace Esper.FeelSpeak.UI.UGUI
 
         public bool IsDialogueRunning => _graph != null;
 
-        public DialogueGraph CurrentGraph => _graph;
-
         /// <summary>The node on screen, or null when no dialogue runs.</summary>
         public DialogueNode CurrentNode => _graph != null ? _graph.nodes[_index] : null;
 

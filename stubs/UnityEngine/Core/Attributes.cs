@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's script attributes: inspector hints (stored only) and the engine's own markers.
+// Stand-in for UnityEngine's script attributes: inspector hints (ignored) and the engine's own markers.
 using System;
 
 namespace UnityEngine
@@ -8,36 +8,27 @@ namespace UnityEngine
     {
     }
 
-    public abstract class PropertyAttribute : Attribute
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+    public class HeaderAttribute : Attribute
     {
+        public HeaderAttribute(string header)
+        {
+        }
     }
 
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public class HeaderAttribute : PropertyAttribute
+    public class TooltipAttribute : Attribute
     {
-        public readonly string header;
-
-        public HeaderAttribute(string header) => this.header = header;
-    }
-
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public class TooltipAttribute : PropertyAttribute
-    {
-        public readonly string tooltip;
-
-        public TooltipAttribute(string tooltip) => this.tooltip = tooltip;
+        public TooltipAttribute(string tooltip)
+        {
+        }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
-    public sealed class RangeAttribute : PropertyAttribute
+    public sealed class RangeAttribute : Attribute
     {
-        public readonly float min;
-        public readonly float max;
-
         public RangeAttribute(float min, float max)
         {
-            this.min = min;
-            this.max = max;
         }
     }
 
@@ -75,21 +66,15 @@ namespace UnityEngine
 
     public enum RuntimeInitializeLoadType
     {
-        AfterSceneLoad = 0,
-        BeforeSceneLoad = 1,
-        AfterAssembliesLoaded = 2,
-        BeforeSplashScreen = 3,
         SubsystemRegistration = 4,
     }
 
-    /// <summary>Engine.Boot runs these static methods, SubsystemRegistration first and AfterSceneLoad last.</summary>
+    /// <summary>Engine.Boot runs these static methods.</summary>
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
     {
-        public RuntimeInitializeOnLoadMethodAttribute() => loadType = RuntimeInitializeLoadType.AfterSceneLoad;
-
-        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) => this.loadType = loadType;
-
-        public RuntimeInitializeLoadType loadType { get; }
+        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType)
+        {
+        }
     }
 }

@@ -12,12 +12,6 @@ namespace UnityEngine
 
         public Transform transform => m_gameObject?.m_transform;
 
-        public string tag
-        {
-            get => m_gameObject.tag;
-            set => m_gameObject.tag = value;
-        }
-
         public override string name
         {
             get => m_gameObject != null ? m_gameObject.name : base.name;
@@ -54,20 +48,12 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>() => m_gameObject.GetComponentInChildren<T>(false);
 
-        public T GetComponentInChildren<T>(bool includeInactive) => m_gameObject.GetComponentInChildren<T>(includeInactive);
-
         public T[] GetComponentsInChildren<T>() => m_gameObject.GetComponentsInChildren<T>(false);
 
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_gameObject.GetComponentsInChildren<T>(includeInactive);
 
         public T GetComponentInParent<T>() => m_gameObject.GetComponentInParent<T>(false);
 
-        public T GetComponentInParent<T>(bool includeInactive) => m_gameObject.GetComponentInParent<T>(includeInactive);
-
-        public void SendMessage(string methodName, SendMessageOptions options) => m_gameObject.SendMessage(methodName, options);
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options) =>
-            m_gameObject.SendMessage(methodName, value, options);
     }
 
     public class Behaviour : Component

@@ -24,12 +24,10 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Scene-view drawing: nothing is drawn here; colour and matrix are kept.</summary>
+    /// <summary>Scene-view drawing: nothing is drawn here; the colour is kept.</summary>
     public static class Gizmos
     {
         public static Color color { get; set; } = Color.white;
-
-        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
 
         public static void DrawLine(Vector3 from, Vector3 to)
         {
@@ -54,7 +52,6 @@ namespace UnityEngine
         internal static void Reset()
         {
             color = Color.white;
-            matrix = Matrix4x4.identity;
         }
     }
 }

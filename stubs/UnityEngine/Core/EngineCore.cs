@@ -50,7 +50,6 @@ namespace UnityEngine
             s_frameCount++;
             float dt = FrameTime;
             Time.s_unscaledDeltaTime = dt;
-            Time.s_unscaledTime += dt;
             Time.s_deltaTime = dt * Time.s_timeScale;
             Time.s_time += Time.s_deltaTime;
 
@@ -121,10 +120,10 @@ namespace UnityEngine
             RaiseResetting();
         }
 
-        /// <summary>Runs every [RuntimeInitializeOnLoadMethod] of the loaded game assemblies, by load type.</summary>
+        /// <summary>Runs every [RuntimeInitializeOnLoadMethod] of the loaded game assemblies.</summary>
         public static void Boot()
         {
-            var methods = new List<(int rank, string key, MethodInfo m)>();
+            var methods = new List<(string key, MethodInfo m)>();
             foreach (Assembly asm in GameAssemblies())
             {
                 Type[] types;
@@ -140,29 +139,19 @@ namespace UnityEngine
                 {
                     foreach (MethodInfo m in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        var attr = m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>();
-                        if (attr != null && m.GetParameters().Length == 0)
+                        if (m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() != null && m.GetParameters().Length == 0)
                         {
-                            methods.Add((Rank(attr.loadType), t.FullName + "." + m.Name, m));
+                            methods.Add((t.FullName + "." + m.Name, m));
                         }
                     }
                 }
             }
-            methods.Sort((a, b) => a.rank != b.rank ? a.rank.CompareTo(b.rank) : string.CompareOrdinal(a.key, b.key));
+            methods.Sort((a, b) => string.CompareOrdinal(a.key, b.key));
             foreach (var entry in methods)
             {
                 Messages.Call(null, entry.m);
             }
         }
-
-        private static int Rank(RuntimeInitializeLoadType t) => t switch
-        {
-            RuntimeInitializeLoadType.SubsystemRegistration => 0,
-            RuntimeInitializeLoadType.AfterAssembliesLoaded => 1,
-            RuntimeInitializeLoadType.BeforeSplashScreen => 2,
-            RuntimeInitializeLoadType.BeforeSceneLoad => 3,
-            _ => 4,
-        };
 
         /// <summary>Loaded assemblies that reference this one, after loading their references too.</summary>
         private static List<Assembly> GameAssemblies()
@@ -256,43 +245,6 @@ namespace UnityEngine
             return arr;
         }
 
-        internal static IEnumerable<T> FindObjects<T>(bool includeInactive) where T : Object
-        {
-            if (typeof(T) == typeof(GameObject) || typeof(T) == typeof(Object))
-            {
-                foreach (GameObject go in LiveSceneObjects())
-                {
-                    if (includeInactive || go.activeInHierarchy)
-                    {
-                        yield return go as T;
-                    }
-                }
-                yield break;
-            }
-            if (!typeof(Component).IsAssignableFrom(typeof(T)))
-            {
-                yield break;
-            }
-            foreach (T t in Components<T>(includeInactive))
-            {
-                yield return t;
-            }
-        }
-
-        /// <summary>Live GameObjects of the loaded scenes and DontDestroyOnLoad, creation order (a snapshot).</summary>
-        internal static List<GameObject> LiveSceneObjects()
-        {
-            var list = new List<GameObject>(s_objects.Count);
-            foreach (GameObject go in s_objects)
-            {
-                if (!go.m_destroyed && !IsTemplate(go))
-                {
-                    list.Add(go);
-                }
-            }
-            return list;
-        }
-
         internal static List<GameObject> RootsOfScene(int handle)
         {
             var list = new List<GameObject>();
@@ -315,7 +267,6 @@ namespace UnityEngine
         internal static void RegisterGameObject(GameObject go, int sceneHandle)
         {
             go.EnsureId();
-            go.m_seq = ++s_seq;
             go.m_sceneHandle = sceneHandle;
             go.m_transform.EnsureId();
             go.m_transform.m_seq = ++s_seq;

@@ -33,8 +33,6 @@ namespace UnityEngine.Events
             }
         }
 
-        public void RemoveAllListeners() => m_listeners?.Clear();
-
         /// <summary>The listeners at the time of the call, in order (so a listener may add or remove others).</summary>
         internal Delegate[] Snapshot() => m_listeners == null ? Array.Empty<Delegate>() : m_listeners.ToArray();
     }

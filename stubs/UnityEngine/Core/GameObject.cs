@@ -16,7 +16,6 @@ namespace UnityEngine
         [NonSerialized] internal Transform m_transform;
         [NonSerialized] internal bool m_activeSelf = true;
         [NonSerialized] internal int m_sceneHandle;
-        [NonSerialized] internal long m_seq;
         [NonSerialized] internal bool m_destroying;
         private string m_tag = "Untagged";
 
@@ -55,8 +54,6 @@ namespace UnityEngine
         }
 
         public Transform transform => m_transform;
-
-        public GameObject gameObject => this;
 
         public string tag
         {
@@ -164,8 +161,6 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
-
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             foreach (T t in EnumerateInChildren<T>(m_transform, includeInactive))
@@ -174,8 +169,6 @@ namespace UnityEngine
             }
             return default;
         }
-
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 
         public T[] GetComponentsInChildren<T>(bool includeInactive) =>
             new List<T>(EnumerateInChildren<T>(m_transform, includeInactive)).ToArray();

@@ -13,7 +13,6 @@ namespace UnityEngine
     public enum FindObjectsSortMode
     {
         None,
-        InstanceID,
     }
 
     public class Object
@@ -38,9 +37,6 @@ namespace UnityEngine
         }
 
         internal static void ResetIds() => s_nextId = 0;
-
-        /// <summary>True once the object has really been destroyed (Unity's "fake null").</summary>
-        internal bool IsDestroyed => m_destroyed;
 
         public virtual string name
         {
@@ -92,18 +88,12 @@ namespace UnityEngine
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) =>
             Cloner.Instantiate(original, null, true, position, rotation);
 
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) =>
-            Cloner.Instantiate(original, parent, true, position, rotation);
-
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             (T)Instantiate((Object)original, position, rotation);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            (T)Instantiate((Object)original, position, rotation, parent);
 
         // ---- Destroy -----------------------------------------------------------------------
 
@@ -134,14 +124,8 @@ namespace UnityEngine
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object =>
             FindObjectsByType<T>(FindObjectsInactive.Exclude, sortMode);
 
-        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
-        {
-            var list = new List<T>(Engine.FindObjects<T>(findObjectsInactive == FindObjectsInactive.Include));
-            if (sortMode == FindObjectsSortMode.InstanceID)
-            {
-                list.Sort((a, b) => a.GetInstanceID().CompareTo(b.GetInstanceID()));
-            }
-            return list.ToArray();
-        }
+        /// <summary>The game finds components only.</summary>
+        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object =>
+            new List<T>(Engine.Components<T>(findObjectsInactive == FindObjectsInactive.Include)).ToArray();
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.PlayerPrefs: strings, ints and floats kept as JSON in the file at PlayerPrefs.FilePath.
+// Stand-in for UnityEngine.PlayerPrefs: strings and floats kept as JSON in the file at PlayerPrefs.FilePath.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -107,16 +107,7 @@ namespace UnityEngine
 
         public static string GetString(string key, string defaultValue) => TryGet(key, "string", out string v) ? v : defaultValue;
 
-        public static void SetInt(string key, int value) => Set(key, "int", value.ToString(CultureInfo.InvariantCulture));
-
-        public static int GetInt(string key) => GetInt(key, 0);
-
-        public static int GetInt(string key, int defaultValue) =>
-            TryGet(key, "int", out string v) && int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i) ? i : defaultValue;
-
         public static void SetFloat(string key, float value) => Set(key, "float", value.ToString("R", CultureInfo.InvariantCulture));
-
-        public static float GetFloat(string key) => GetFloat(key, 0f);
 
         public static float GetFloat(string key, float defaultValue) =>
             TryGet(key, "float", out string v) && float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : defaultValue;

@@ -9,8 +9,6 @@ namespace UnityEngine.Pool
         T Get();
 
         void Release(T element);
-
-        void Clear();
     }
 
     public class ObjectPool<T> : IDisposable, IObjectPool<T> where T : class

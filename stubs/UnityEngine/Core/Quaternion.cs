@@ -30,40 +30,6 @@ namespace UnityEngine
             return mag < Mathf.Epsilon ? identity : new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
         }
 
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                Quaternion q = Normalize(this);
-                float sinX = 2f * (q.w * q.x - q.y * q.z);
-                float ex, ey, ez;
-                if (Math.Abs(sinX) < 0.99999f)
-                {
-                    ex = (float)Math.Asin(sinX);
-                    ey = (float)Math.Atan2(2f * (q.x * q.z + q.w * q.y), 1f - 2f * (q.x * q.x + q.y * q.y));
-                    ez = (float)Math.Atan2(2f * (q.x * q.y + q.w * q.z), 1f - 2f * (q.x * q.x + q.z * q.z));
-                }
-                else
-                {
-                    ex = (float)(Math.PI / 2 * Math.Sign(sinX));
-                    ey = (float)Math.Atan2(-2f * (q.x * q.z - q.w * q.y), 1f - 2f * (q.y * q.y + q.z * q.z));
-                    ez = 0f;
-                }
-                return new Vector3(Wrap(ex * Mathf.Rad2Deg), Wrap(ey * Mathf.Rad2Deg), Wrap(ez * Mathf.Rad2Deg));
-            }
-            set => this = Euler(value);
-        }
-
-        private static float Wrap(float deg)
-        {
-            deg %= 360f;
-            if (deg < 0f)
-            {
-                deg += 360f;
-            }
-            return deg >= 360f ? 0f : deg;
-        }
-
         public static Quaternion Euler(float x, float y, float z) =>
             AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
 
@@ -225,10 +191,6 @@ namespace UnityEngine
                 (xy + wz) * v.x + (1f - (xx + zz)) * v.y + (yz - wx) * v.z,
                 (xz - wy) * v.x + (yz + wx) * v.y + (1f - (xx + yy)) * v.z);
         }
-
-        public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 0.999999f;
-
-        public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
 
         public bool Equals(Quaternion other) => x == other.x && y == other.y && z == other.z && w == other.w;
 

@@ -33,20 +33,6 @@ namespace UnityEngine
         /// <summary>A float in [min, max], both ends included.</summary>
         public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * value;
 
-        /// <summary>An int in [min, max), max excluded (min if they are equal).</summary>
-        public static int Range(int minInclusive, int maxExclusive)
-        {
-            if (minInclusive == maxExclusive)
-            {
-                return minInclusive;
-            }
-            if (maxExclusive < minInclusive)
-            {
-                return maxExclusive + 1 + (int)(Next() % (uint)(minInclusive - maxExclusive));
-            }
-            return minInclusive + (int)(Next() % (uint)(maxExclusive - minInclusive));
-        }
-
         private static Vector3 InsideUnitSphere
         {
             get

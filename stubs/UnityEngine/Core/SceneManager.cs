@@ -6,9 +6,9 @@ namespace UnityEngine
 {
     public static partial class Engine
     {
-        /// <summary>Registers the host's builder for a build index; SceneManager.LoadScene* call it.</summary>
+        /// <summary>Registers the host's builder for a build index; SceneManager.LoadScene* call it. The name is not used.</summary>
         public static void RegisterScene(int buildIndex, string name, Action build) =>
-            SceneManagement.SceneManager.Register(buildIndex, name, build);
+            SceneManagement.SceneManager.Register(buildIndex, build);
     }
 
     /// <summary>A running scene load (LoadSceneAsync): progress climbs over frames, then the scene is built.</summary>
@@ -36,12 +36,6 @@ namespace UnityEngine.SceneManagement
 
         public int buildIndex => SceneManager.Data(m_handle)?.BuildIndex ?? -1;
 
-        public string name => SceneManager.Data(m_handle)?.Name;
-
-        public static bool operator ==(Scene a, Scene b) => a.m_handle == b.m_handle;
-
-        public static bool operator !=(Scene a, Scene b) => a.m_handle != b.m_handle;
-
         public bool Equals(Scene other) => m_handle == other.m_handle;
 
         public override bool Equals(object obj) => obj is Scene s && Equals(s);
@@ -55,7 +49,6 @@ namespace UnityEngine.SceneManagement
         {
             public int Handle;
             public int BuildIndex;
-            public string Name;
         }
 
         private sealed class Request
@@ -65,19 +58,18 @@ namespace UnityEngine.SceneManagement
             public AsyncOperation Operation;
         }
 
-        private static readonly Dictionary<int, (string name, Action build)> s_registry = new Dictionary<int, (string, Action)>();
+        private static readonly Dictionary<int, Action> s_registry = new Dictionary<int, Action>();
         private static readonly List<SceneData> s_loaded = new List<SceneData>();
         private static readonly List<Request> s_queue = new List<Request>();
         private static readonly SceneData s_dontDestroy = new SceneData
         {
             Handle = Engine.DontDestroySceneHandle,
             BuildIndex = -1,
-            Name = "DontDestroyOnLoad",
         };
         private static int s_activeHandle;
         private static int s_nextHandle = 1;
 
-        internal static void Register(int buildIndex, string name, Action build) => s_registry[buildIndex] = (name, build);
+        internal static void Register(int buildIndex, Action build) => s_registry[buildIndex] = build;
 
         /// <summary>Loaded scenes and pending loads are dropped; registered builders stay.</summary>
         internal static void Reset()
@@ -109,7 +101,7 @@ namespace UnityEngine.SceneManagement
         {
             if (Data(s_activeHandle) == null)
             {
-                var d = new SceneData { Handle = s_nextHandle++, BuildIndex = -1, Name = "Untitled" };
+                var d = new SceneData { Handle = s_nextHandle++, BuildIndex = -1 };
                 s_loaded.Add(d);
                 s_activeHandle = d.Handle;
             }
@@ -126,12 +118,6 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) =>
             s_queue.Add(new Request { BuildIndex = sceneBuildIndex, Mode = mode });
 
-        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => LoadScene(IndexOf(sceneName), mode);
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
-
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
         {
             if (!s_registry.ContainsKey(sceneBuildIndex))
@@ -142,18 +128,6 @@ namespace UnityEngine.SceneManagement
             var op = new AsyncOperation();
             s_queue.Add(new Request { BuildIndex = sceneBuildIndex, Mode = mode, Operation = op });
             return op;
-        }
-
-        private static int IndexOf(string sceneName)
-        {
-            foreach (var pair in s_registry)
-            {
-                if (pair.Value.name == sceneName)
-                {
-                    return pair.Key;
-                }
-            }
-            return -1;
         }
 
         /// <summary>Called by Engine.Step at the start of each frame: advances or finishes the queued loads.</summary>
@@ -191,7 +165,7 @@ namespace UnityEngine.SceneManagement
 
         private static void Load(int buildIndex, LoadSceneMode mode)
         {
-            if (!s_registry.TryGetValue(buildIndex, out var entry))
+            if (!s_registry.TryGetValue(buildIndex, out Action build))
             {
                 Debug.LogError($"Scene with build index {buildIndex} couldn't be loaded because it has not been added to the build settings.");
                 return;
@@ -203,13 +177,13 @@ namespace UnityEngine.SceneManagement
                     Unload(old);
                 }
             }
-            var d = new SceneData { Handle = s_nextHandle++, BuildIndex = buildIndex, Name = entry.name };
+            var d = new SceneData { Handle = s_nextHandle++, BuildIndex = buildIndex };
             s_loaded.Add(d);
             if (mode == LoadSceneMode.Single || Data(s_activeHandle) == null)
             {
                 s_activeHandle = d.Handle;
             }
-            Engine.BuildScene(d.Handle, entry.build);
+            Engine.BuildScene(d.Handle, build);
         }
     }
 }

@@ -4,7 +4,6 @@ namespace UnityEngine
     public static class Time
     {
         internal static double s_time;
-        internal static double s_unscaledTime;
         internal static double s_fixedTime;
         internal static float s_deltaTime;
         internal static float s_unscaledDeltaTime;
@@ -14,7 +13,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            s_time = s_unscaledTime = s_fixedTime = 0d;
+            s_time = s_fixedTime = 0d;
             s_deltaTime = s_unscaledDeltaTime = 0f;
             s_timeScale = 1f;
             s_fixedDeltaTime = 0.02f;
@@ -28,8 +27,6 @@ namespace UnityEngine
 
         /// <summary>Scaled seconds since start; inside a fixed step, the fixed clock.</summary>
         public static float time => (float)(s_inFixedStep ? s_fixedTime : s_time);
-
-        public static float unscaledTime => (float)s_unscaledTime;
 
         public static float fixedDeltaTime
         {
@@ -50,7 +47,5 @@ namespace UnityEngine
                 s_timeScale = value > 100f ? 100f : value;
             }
         }
-
-        public static int frameCount => Engine.s_frameCount;
     }
 }

@@ -6,8 +6,7 @@ namespace UnityEngine
 {
     public enum Space
     {
-        World,
-        Self,
+        Self = 1,
     }
 
     public class Transform : Component
@@ -42,12 +41,6 @@ namespace UnityEngine
             set => m_localScale = value;
         }
 
-        public Vector3 localEulerAngles
-        {
-            get => m_localRotation.eulerAngles;
-            set => m_localRotation = Quaternion.Euler(value);
-        }
-
         // ---- World pose --------------------------------------------------------------------
 
         public Vector3 position
@@ -60,12 +53,6 @@ namespace UnityEngine
         {
             get => m_parent == null ? m_localRotation : m_parent.rotation * m_localRotation;
             set => m_localRotation = (m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value).normalized;
-        }
-
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
         }
 
         public Vector3 lossyScale
@@ -84,8 +71,6 @@ namespace UnityEngine
         public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 right => rotation * Vector3.right;
-
-        public Vector3 up => rotation * Vector3.up;
 
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
         {
@@ -113,12 +98,6 @@ namespace UnityEngine
             return m_parent == null ? v : m_parent.TransformVector(v);
         }
 
-        public Vector3 InverseTransformVector(Vector3 vector)
-        {
-            Vector3 v = m_parent == null ? vector : m_parent.InverseTransformVector(vector);
-            return DivideScale(Quaternion.Inverse(m_localRotation) * v, m_localScale);
-        }
-
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
 
         public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
@@ -128,48 +107,14 @@ namespace UnityEngine
 
         // ---- Moves -------------------------------------------------------------------------
 
-        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
+        public void Translate(Vector3 translation) => position += TransformDirection(translation);
 
-        public void Translate(Vector3 translation, Space relativeTo)
-        {
-            position += relativeTo == Space.World ? translation : TransformDirection(translation);
-        }
-
-        public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
-
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self)
-            {
-                localRotation = m_localRotation * q;
-            }
-            else
-            {
-                rotation = q * rotation;
-            }
-        }
-
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-
-        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            Vector3 dir = worldPosition - position;
-            if (dir.sqrMagnitude > 1e-12f)
-            {
-                rotation = Quaternion.LookRotation(dir, worldUp);
-            }
-        }
+        /// <summary>The game rotates in Space.Self only.</summary>
+        public void Rotate(Vector3 eulers, Space relativeTo) => localRotation = m_localRotation * Quaternion.Euler(eulers);
 
         // ---- Hierarchy ---------------------------------------------------------------------
 
-        public Transform parent
-        {
-            get => m_parent;
-            set => SetParent(value, true);
-        }
+        public Transform parent => m_parent;
 
         public Transform root
         {
@@ -194,8 +139,6 @@ namespace UnityEngine
             }
             return m_children[index];
         }
-
-        public void SetParent(Transform parent) => SetParent(parent, true);
 
         public void SetParent(Transform parent, bool worldPositionStays)
         {

@@ -48,7 +48,6 @@ namespace UnityEngine
         private static void OnResetting()
         {
             Physics.ResetStatics();
-            Screen.ResetStatics();
             EventSystems.EventSystem.current = null;
         }
 

@@ -4,10 +4,6 @@ namespace UnityEngine.AI
     public enum ObstacleAvoidanceType
     {
         NoObstacleAvoidance = 0,
-        LowQualityObstacleAvoidance = 1,
-        MedQualityObstacleAvoidance = 2,
-        GoodQualityObstacleAvoidance = 3,
-        HighQualityObstacleAvoidance = 4,
     }
 
     /// <summary>
@@ -31,10 +27,6 @@ namespace UnityEngine.AI
             set => m_speed = value;
         }
 
-        public float angularSpeed { get; set; } = 120f;
-
-        public float acceleration { get; set; } = 8f;
-
         public float stoppingDistance
         {
             get => m_stoppingDistance;
@@ -47,7 +39,7 @@ namespace UnityEngine.AI
 
         public bool updateRotation { get; set; } = true;
 
-        public ObstacleAvoidanceType obstacleAvoidanceType { get; set; } = ObstacleAvoidanceType.HighQualityObstacleAvoidance;
+        public ObstacleAvoidanceType obstacleAvoidanceType { get; set; }
 
         public bool pathPending => false;
 
@@ -60,12 +52,6 @@ namespace UnityEngine.AI
         }
 
         public Vector3 velocity => m_velocity;
-
-        public Vector3 destination
-        {
-            get => m_hasPath ? m_destination : Position;
-            set => SetDestination(value);
-        }
 
         /// <summary>Horizontal distance left to the destination; 0 without a path.</summary>
         public float remainingDistance
@@ -143,7 +129,7 @@ namespace UnityEngine.AI
             }
             if (updateRotation)
             {
-                transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(dir), angularSpeed * dt);
+                transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(dir), 120f * dt);
             }
         }
     }

@@ -8,10 +8,6 @@ namespace UnityEngine
     {
         internal string m_name;
 
-        public float normalizedTime { get; internal set; }
-
-        public float length { get; internal set; }
-
         public bool IsName(string name) => m_name != null && m_name == name;
     }
 
@@ -26,7 +22,7 @@ namespace UnityEngine
     /// is consumed and that state plays from its start; a non-looping state that reaches its length
     /// returns to the default state (the one marked isDefault, else the first added). An event
     /// sends its method name to the Animator's GameObject (SendMessage) when the state's time
-    /// passes it. Triggers nothing answers stay set, as in Unity, until ResetTrigger.
+    /// passes it. Triggers nothing answers stay set, as in Unity.
     /// IsInTransition(0) is true while an answered trigger waits for the next animator update.
     /// Floats, bools and ints are stored by name.
     /// </summary>
@@ -59,7 +55,6 @@ namespace UnityEngine
         [NonSerialized] private List<string> m_triggers;
         [NonSerialized] private State m_current;
         [NonSerialized] private float m_time;
-        [NonSerialized] private int m_loops;
 
         /// <summary>Host: declares a state. trigger names the trigger that plays it; loop states never end.</summary>
         public void AddState(string name, float length, string trigger = null, bool isDefault = false, bool loop = false)
@@ -93,7 +88,7 @@ namespace UnityEngine
             set => m_speed = value;
         }
 
-        public static int StringToHash(string name)
+        private static int StringToHash(string name)
         {
             unchecked
             {
@@ -113,15 +108,9 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) => Floats[StringToHash(name)] = value;
 
-        public float GetFloat(string name) => Floats.TryGetValue(StringToHash(name), out float v) ? v : 0f;
-
         public void SetBool(string name, bool value) => Bools[StringToHash(name)] = value;
 
-        public bool GetBool(string name) => Bools.TryGetValue(StringToHash(name), out bool v) && v;
-
         public void SetInteger(string name, int value) => Ints[StringToHash(name)] = value;
-
-        public int GetInteger(string name) => Ints.TryGetValue(StringToHash(name), out int v) ? v : 0;
 
         public void SetTrigger(string name)
         {
@@ -130,8 +119,6 @@ namespace UnityEngine
                 Triggers.Add(name);
             }
         }
-
-        public void ResetTrigger(string name) => Triggers.Remove(name);
 
         public bool IsInTransition(int layerIndex) => AnsweredTrigger() != null;
 
@@ -142,12 +129,7 @@ namespace UnityEngine
             {
                 return default;
             }
-            return new AnimatorStateInfo
-            {
-                m_name = s.name,
-                length = s.length,
-                normalizedTime = m_current == null ? 0f : m_loops + m_time / s.length,
-            };
+            return new AnimatorStateInfo { m_name = s.name };
         }
 
         private State DefaultState => m_states.Count == 0 ? null : m_states[m_default >= 0 ? m_default : 0];
@@ -197,7 +179,6 @@ namespace UnityEngine
         {
             m_current = s;
             m_time = 0f;
-            m_loops = 0;
             Fire(s, float.NegativeInfinity, 0f);
         }
 
@@ -223,7 +204,6 @@ namespace UnityEngine
                     Enter(DefaultState);
                     return;
                 }
-                m_loops++;
                 from = 0f;
                 Fire(s, float.NegativeInfinity, 0f);
             }

@@ -23,7 +23,7 @@ namespace UnityEngine.Audio
             foreach (string path in groupPaths)
             {
                 int slash = path.LastIndexOf('/');
-                mixer.m_groups.Add(new AudioMixerGroup(mixer, path.Substring(slash + 1), path));
+                mixer.m_groups.Add(new AudioMixerGroup(path.Substring(slash + 1), path));
             }
             return mixer;
         }
@@ -45,13 +45,10 @@ namespace UnityEngine.Audio
     {
         internal readonly string m_path;
 
-        internal AudioMixerGroup(AudioMixer mixer, string name, string path)
+        internal AudioMixerGroup(string name, string path)
         {
-            audioMixer = mixer;
             this.name = name;
             m_path = path;
         }
-
-        public AudioMixer audioMixer { get; }
     }
 }

@@ -1,60 +1,37 @@
 // Stand-in for UnityEngine.EventSystems pointer handling: the handler interfaces, PointerEventData and EventSystem.
 namespace UnityEngine.EventSystems
 {
-    public interface IEventSystemHandler
-    {
-    }
-
-    public interface IPointerEnterHandler : IEventSystemHandler
+    public interface IPointerEnterHandler
     {
         void OnPointerEnter(PointerEventData eventData);
     }
 
-    public interface IPointerExitHandler : IEventSystemHandler
-    {
-        void OnPointerExit(PointerEventData eventData);
-    }
-
-    public interface IPointerDownHandler : IEventSystemHandler
+    public interface IPointerDownHandler
     {
         void OnPointerDown(PointerEventData eventData);
     }
 
-    public interface IPointerUpHandler : IEventSystemHandler
+    public interface IPointerUpHandler
     {
         void OnPointerUp(PointerEventData eventData);
     }
 
-    public interface IPointerClickHandler : IEventSystemHandler
+    public interface IPointerClickHandler
     {
         void OnPointerClick(PointerEventData eventData);
     }
 
-    public class BaseEventData
-    {
-        public BaseEventData(EventSystem eventSystem)
-        {
-            this.eventSystem = eventSystem;
-        }
-
-        public EventSystem eventSystem { get; }
-    }
-
-    /// <summary>What the host hands the pointer handlers: where the pointer is and which button.</summary>
-    public class PointerEventData : BaseEventData
+    /// <summary>What the host hands the pointer handlers: which button.</summary>
+    public class PointerEventData
     {
         public enum InputButton
         {
             Left = 0,
-            Right = 1,
-            Middle = 2,
         }
 
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem)
+        public PointerEventData(EventSystem eventSystem)
         {
         }
-
-        public Vector2 position { get; set; }
 
         public InputButton button { get; set; }
     }

@@ -6,23 +6,9 @@ namespace UnityEngine
         private Vector3 m_center;
         private Vector3 m_extents;
 
-        public Bounds(Vector3 center, Vector3 size)
-        {
-            m_center = center;
-            m_extents = size * 0.5f;
-        }
+        public Vector3 center => m_center;
 
-        public Vector3 center
-        {
-            get => m_center;
-            set => m_center = value;
-        }
-
-        public Vector3 size
-        {
-            get => m_extents * 2f;
-            set => m_extents = value * 0.5f;
-        }
+        public Vector3 size => m_extents * 2f;
 
         public Vector3 min => m_center - m_extents;
 

@@ -15,11 +15,10 @@ namespace UnityEngine
 
     public class ControllerColliderHit
     {
-        internal ControllerColliderHit(Collider collider, Vector3 point, Vector3 normal, Vector3 moveDirection)
+        internal ControllerColliderHit(Collider collider, Vector3 point, Vector3 moveDirection)
         {
             this.collider = collider;
             this.point = point;
-            this.normal = normal;
             this.moveDirection = moveDirection;
         }
 
@@ -28,8 +27,6 @@ namespace UnityEngine
         public GameObject gameObject => collider != null ? collider.gameObject : null;
 
         public Vector3 point { get; }
-
-        public Vector3 normal { get; }
 
         public Vector3 moveDirection { get; }
     }
@@ -51,31 +48,19 @@ namespace UnityEngine
         public float radius
         {
             get => m_radius;
-            set
-            {
-                m_radius = value;
-                InvalidateShape();
-            }
+            set => SetShape(ref m_radius, value);
         }
 
         public float height
         {
             get => m_height;
-            set
-            {
-                m_height = value;
-                InvalidateShape();
-            }
+            set => SetShape(ref m_height, value);
         }
 
         public Vector3 center
         {
             get => m_center;
-            set
-            {
-                m_center = value;
-                InvalidateShape();
-            }
+            set => SetShape(ref m_center, value);
         }
 
         public override bool isTrigger
@@ -86,8 +71,6 @@ namespace UnityEngine
 
         /// <summary>The last Move's displacement over the frame's deltaTime.</summary>
         public Vector3 velocity => m_velocity;
-
-        public bool isGrounded => (m_flags & CollisionFlags.Below) != 0;
 
         internal override Shape ComputeShape()
         {
@@ -116,7 +99,7 @@ namespace UnityEngine
             var others = new List<(Collider collider, Shape shape)>();
             foreach (var c in Physics.LiveColliders())
             {
-                if (c == this || c.isTrigger || c.transform.IsChildOf(transform) || !Physics.LayersCollide(this, c))
+                if (c == this || c.isTrigger || c.transform.IsChildOf(transform))
                 {
                     continue;
                 }
@@ -170,7 +153,7 @@ namespace UnityEngine
                     if (!hits.Exists(h => h.collider == hitCollider))
                     {
                         Vector3 contact = Geo.Closest(others[which].shape, ContactOnCapsule(self.Moved(offset), normal));
-                        hits.Add(new ControllerColliderHit(hitCollider, contact, normal, moveDir));
+                        hits.Add(new ControllerColliderHit(hitCollider, contact, moveDir));
                     }
                 }
             }

@@ -113,8 +113,12 @@ namespace UnityEngine
             return i == m_poses.Count;
         }
 
-        /// <summary>Call when a shape setting (centre, size, radius...) changes.</summary>
-        internal void InvalidateShape() => m_shapeValid = false;
+        /// <summary>Sets a shape setting (centre, size, radius...) and drops the cached shape.</summary>
+        internal void SetShape<T>(ref T field, T value)
+        {
+            field = value;
+            m_shapeValid = false;
+        }
 
         internal virtual Shape ComputeShape() => Shape.Capsule(transform.position, transform.position, 0f);
 
@@ -139,21 +143,13 @@ namespace UnityEngine
         public Vector3 center
         {
             get => m_center;
-            set
-            {
-                m_center = value;
-                InvalidateShape();
-            }
+            set => SetShape(ref m_center, value);
         }
 
         public Vector3 size
         {
             get => m_size;
-            set
-            {
-                m_size = value;
-                InvalidateShape();
-            }
+            set => SetShape(ref m_size, value);
         }
 
         internal override Shape ComputeShape()
@@ -165,33 +161,18 @@ namespace UnityEngine
 
     public class SphereCollider : Collider
     {
-        private Vector3 m_center;
         private float m_radius = 0.5f;
-
-        public Vector3 center
-        {
-            get => m_center;
-            set
-            {
-                m_center = value;
-                InvalidateShape();
-            }
-        }
 
         public float radius
         {
             get => m_radius;
-            set
-            {
-                m_radius = value;
-                InvalidateShape();
-            }
+            set => SetShape(ref m_radius, value);
         }
 
         internal override Shape ComputeShape()
         {
             Vector3 s = AbsScale(transform);
-            Vector3 c = transform.TransformPoint(m_center);
+            Vector3 c = transform.position;
             return Shape.Capsule(c, c, m_radius * Mathf.Max(s.x, Mathf.Max(s.y, s.z)));
         }
     }
@@ -201,59 +182,33 @@ namespace UnityEngine
         private Vector3 m_center;
         private float m_radius = 0.5f;
         private float m_height = 2f;
-        private int m_direction = 1;
 
         public Vector3 center
         {
             get => m_center;
-            set
-            {
-                m_center = value;
-                InvalidateShape();
-            }
+            set => SetShape(ref m_center, value);
         }
 
         public float radius
         {
             get => m_radius;
-            set
-            {
-                m_radius = value;
-                InvalidateShape();
-            }
+            set => SetShape(ref m_radius, value);
         }
 
         public float height
         {
             get => m_height;
-            set
-            {
-                m_height = value;
-                InvalidateShape();
-            }
-        }
-
-        /// <summary>The capsule's axis: 0 = X, 1 = Y, 2 = Z.</summary>
-        public int direction
-        {
-            get => m_direction;
-            set
-            {
-                m_direction = value;
-                InvalidateShape();
-            }
+            set => SetShape(ref m_height, value);
         }
 
         internal override Shape ComputeShape()
         {
+            // Along Y, Unity's default direction.
             Vector3 s = AbsScale(transform);
-            float along = m_direction == 0 ? s.x : m_direction == 2 ? s.z : s.y;
-            float across = m_direction == 0 ? Mathf.Max(s.y, s.z) : m_direction == 2 ? Mathf.Max(s.x, s.y) : Mathf.Max(s.x, s.z);
-            Vector3 axis = m_direction == 0 ? Vector3.right : m_direction == 2 ? Vector3.forward : Vector3.up;
-            float r = m_radius * across;
-            float half = Mathf.Max(0f, m_height * along * 0.5f - r);
+            float r = m_radius * Mathf.Max(s.x, s.z);
+            float half = Mathf.Max(0f, m_height * s.y * 0.5f - r);
             Vector3 c = transform.TransformPoint(m_center);
-            Vector3 w = transform.rotation * axis * half;
+            Vector3 w = transform.rotation * Vector3.up * half;
             return Shape.Capsule(c - w, c + w, r);
         }
     }

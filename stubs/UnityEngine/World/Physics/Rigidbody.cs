@@ -1,45 +1,37 @@
-// Stand-in for UnityEngine.Rigidbody: gravity, forces by ForceMode, damping, resting on colliders; stepped in the fixed step.
+// Stand-in for UnityEngine.Rigidbody: gravity, velocity changes, damping, resting on colliders; stepped in the fixed step.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    /// <summary>The game pushes with VelocityChange only: the force is added to the velocity as it is.</summary>
     public enum ForceMode
     {
-        Force = 0,
-        Impulse = 1,
         VelocityChange = 2,
-        Acceleration = 5,
     }
 
     [Flags]
     public enum RigidbodyConstraints
     {
-        None = 0,
         FreezePositionX = 2,
         FreezePositionY = 4,
         FreezePositionZ = 8,
         FreezeRotationX = 16,
         FreezeRotationY = 32,
         FreezeRotationZ = 64,
-        FreezePosition = 14,
         FreezeRotation = 112,
-        FreezeAll = 126,
     }
 
     public enum RigidbodyInterpolation
     {
         None,
         Interpolate,
-        Extrapolate,
     }
 
     public enum CollisionDetectionMode
     {
-        Discrete,
-        Continuous,
-        ContinuousDynamic,
-        ContinuousSpeculative,
+        ContinuousDynamic = 2,
+        ContinuousSpeculative = 3,
     }
 
     /// <summary>
@@ -53,12 +45,8 @@ namespace UnityEngine
 
         private Vector3 m_velocity;
         private Vector3 m_angularVelocity;
-        private float m_mass = 1f;
         private float m_linearDamping;
         private float m_angularDamping = 0.05f;
-        private bool m_useGravity = true;
-        private bool m_isKinematic;
-        private RigidbodyConstraints m_constraints;
 
         public Vector3 linearVelocity
         {
@@ -70,12 +58,6 @@ namespace UnityEngine
         {
             get => m_angularVelocity;
             set => m_angularVelocity = value;
-        }
-
-        public float mass
-        {
-            get => m_mass;
-            set => m_mass = Mathf.Max(value, 1e-7f);
         }
 
         public float linearDamping
@@ -90,23 +72,11 @@ namespace UnityEngine
             set => m_angularDamping = Mathf.Max(0f, value);
         }
 
-        public bool useGravity
-        {
-            get => m_useGravity;
-            set => m_useGravity = value;
-        }
+        public bool useGravity { get; set; } = true;
 
-        public bool isKinematic
-        {
-            get => m_isKinematic;
-            set => m_isKinematic = value;
-        }
+        public bool isKinematic { get; set; }
 
-        public RigidbodyConstraints constraints
-        {
-            get => m_constraints;
-            set => m_constraints = value;
-        }
+        public RigidbodyConstraints constraints { get; set; }
 
         public RigidbodyInterpolation interpolation { get; set; }
 
@@ -125,36 +95,19 @@ namespace UnityEngine
         {
         }
 
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        public void AddForce(Vector3 force, ForceMode mode)
         {
-            if (m_isKinematic)
+            if (!isKinematic)
             {
-                return;
+                m_velocity += force;
             }
-            m_velocity += Change(force, mode);
         }
 
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
+        public void AddTorque(Vector3 torque, ForceMode mode)
         {
-            if (m_isKinematic)
+            if (!isKinematic)
             {
-                return;
-            }
-            m_angularVelocity += Change(torque, mode);
-        }
-
-        private Vector3 Change(Vector3 v, ForceMode mode)
-        {
-            switch (mode)
-            {
-                case ForceMode.Force:
-                    return v * (Time.fixedDeltaTime / m_mass);
-                case ForceMode.Acceleration:
-                    return v * Time.fixedDeltaTime;
-                case ForceMode.Impulse:
-                    return v / m_mass;
-                default:
-                    return v;
+                m_angularVelocity += torque;
             }
         }
 
@@ -167,11 +120,11 @@ namespace UnityEngine
         /// <summary>One fixed step: integrate, then move with collisions against the given solid colliders.</summary>
         internal void Step(float dt, List<Collider> solids)
         {
-            if (m_isKinematic || dt <= 0f)
+            if (isKinematic || dt <= 0f)
             {
                 return;
             }
-            if (m_useGravity)
+            if (useGravity)
             {
                 m_velocity += Physics.gravity * dt;
             }
@@ -190,7 +143,7 @@ namespace UnityEngine
             var others = new List<Collider>();
             foreach (var c in solids)
             {
-                if (c != null && !c.transform.IsChildOf(transform) && c.attachedRigidbody != this && own.Exists(o => Physics.LayersCollide(o, c)))
+                if (c != null && !c.transform.IsChildOf(transform) && c.attachedRigidbody != this && own.Count > 0)
                 {
                     others.Add(c);
                 }
@@ -229,7 +182,7 @@ namespace UnityEngine
                     foreach (var other in others)
                     {
                         Shape b = other.WorldShape();
-                        if (!a.BoundsOverlap(b) || !Physics.LayersCollide(mine, other))
+                        if (!a.BoundsOverlap(b))
                         {
                             continue;
                         }
@@ -247,9 +200,9 @@ namespace UnityEngine
                 }
                 touched = true;
                 Vector3 push = normal * (-deepest + 1e-4f);
-                if ((m_constraints & RigidbodyConstraints.FreezePositionX) != 0) push.x = 0f;
-                if ((m_constraints & RigidbodyConstraints.FreezePositionY) != 0) push.y = 0f;
-                if ((m_constraints & RigidbodyConstraints.FreezePositionZ) != 0) push.z = 0f;
+                if ((constraints & RigidbodyConstraints.FreezePositionX) != 0) push.x = 0f;
+                if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) push.y = 0f;
+                if ((constraints & RigidbodyConstraints.FreezePositionZ) != 0) push.z = 0f;
                 transform.position += push;
                 Collide(normal);
             }
@@ -279,12 +232,12 @@ namespace UnityEngine
 
         private void ApplyConstraints()
         {
-            if ((m_constraints & RigidbodyConstraints.FreezePositionX) != 0) m_velocity.x = 0f;
-            if ((m_constraints & RigidbodyConstraints.FreezePositionY) != 0) m_velocity.y = 0f;
-            if ((m_constraints & RigidbodyConstraints.FreezePositionZ) != 0) m_velocity.z = 0f;
-            if ((m_constraints & RigidbodyConstraints.FreezeRotationX) != 0) m_angularVelocity.x = 0f;
-            if ((m_constraints & RigidbodyConstraints.FreezeRotationY) != 0) m_angularVelocity.y = 0f;
-            if ((m_constraints & RigidbodyConstraints.FreezeRotationZ) != 0) m_angularVelocity.z = 0f;
+            if ((constraints & RigidbodyConstraints.FreezePositionX) != 0) m_velocity.x = 0f;
+            if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) m_velocity.y = 0f;
+            if ((constraints & RigidbodyConstraints.FreezePositionZ) != 0) m_velocity.z = 0f;
+            if ((constraints & RigidbodyConstraints.FreezeRotationX) != 0) m_angularVelocity.x = 0f;
+            if ((constraints & RigidbodyConstraints.FreezeRotationY) != 0) m_angularVelocity.y = 0f;
+            if ((constraints & RigidbodyConstraints.FreezeRotationZ) != 0) m_angularVelocity.z = 0f;
         }
     }
 }

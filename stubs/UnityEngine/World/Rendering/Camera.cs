@@ -18,12 +18,6 @@ namespace UnityEngine
             set => m_fieldOfView = Mathf.Clamp(value, 1e-5f, 179f);
         }
 
-        public float nearClipPlane
-        {
-            get => m_nearClipPlane;
-            set => m_nearClipPlane = value;
-        }
-
         public int pixelWidth => Screen.width;
 
         public int pixelHeight => Screen.height;

@@ -38,11 +38,6 @@ namespace UnityEngine
             }
         }
 
-        public void Stop()
-        {
-            m_playing = false;
-        }
-
         internal void Tick(float dt)
         {
             if (!m_playing || !gameObject.activeInHierarchy)

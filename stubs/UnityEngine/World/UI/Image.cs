@@ -1,18 +1,7 @@
-// Stand-in for UnityEngine.UI.Graphic and UnityEngine.UI.Image: colour and fill amount.
+// Stand-in for UnityEngine.UI.Image: the fill amount.
 namespace UnityEngine.UI
 {
-    public class Graphic : MonoBehaviour
-    {
-        private Color m_color = Color.white;
-
-        public virtual Color color
-        {
-            get => m_color;
-            set => m_color = value;
-        }
-    }
-
-    public class Image : Graphic
+    public class Image : MonoBehaviour
     {
         private float m_fillAmount = 1f;
 

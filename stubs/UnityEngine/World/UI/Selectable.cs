@@ -52,11 +52,7 @@ namespace UnityEngine.UI
 
         private ButtonClickedEvent m_onClick = new ButtonClickedEvent();
 
-        public ButtonClickedEvent onClick
-        {
-            get => m_onClick;
-            set => m_onClick = value;
-        }
+        public ButtonClickedEvent onClick => m_onClick;
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
@@ -87,21 +83,13 @@ namespace UnityEngine.UI
         public bool isOn
         {
             get => m_isOn;
-            set => Set(value, true);
-        }
-
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
-
-        private void Set(bool value, bool notify)
-        {
-            if (m_isOn == value)
+            set
             {
-                return;
-            }
-            m_isOn = value;
-            if (notify)
-            {
-                onValueChanged.Invoke(value);
+                if (m_isOn != value)
+                {
+                    m_isOn = value;
+                    onValueChanged.Invoke(value);
+                }
             }
         }
 

@@ -17,36 +17,18 @@ namespace UnityEngine.UI
         private float m_value;
         private SliderEvent m_onValueChanged = new SliderEvent();
 
-        public SliderEvent onValueChanged
-        {
-            get => m_onValueChanged;
-            set => m_onValueChanged = value;
-        }
+        public SliderEvent onValueChanged => m_onValueChanged;
 
         public float minValue
         {
             get => m_minValue;
-            set
-            {
-                if (m_minValue != value)
-                {
-                    m_minValue = value;
-                    Set(m_value, true);
-                }
-            }
+            set => SetLimit(ref m_minValue, value);
         }
 
         public float maxValue
         {
             get => m_maxValue;
-            set
-            {
-                if (m_maxValue != value)
-                {
-                    m_maxValue = value;
-                    Set(m_value, true);
-                }
-            }
+            set => SetLimit(ref m_maxValue, value);
         }
 
         public bool wholeNumbers
@@ -57,7 +39,7 @@ namespace UnityEngine.UI
                 if (m_wholeNumbers != value)
                 {
                     m_wholeNumbers = value;
-                    Set(m_value, true);
+                    Set(m_value);
                 }
             }
         }
@@ -65,12 +47,19 @@ namespace UnityEngine.UI
         public virtual float value
         {
             get => m_wholeNumbers ? Mathf.Round(m_value) : m_value;
-            set => Set(value, true);
+            set => Set(value);
         }
 
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
+        private void SetLimit(ref float limit, float value)
+        {
+            if (limit != value)
+            {
+                limit = value;
+                Set(m_value);
+            }
+        }
 
-        private void Set(float input, bool notify)
+        private void Set(float input)
         {
             float v = Mathf.Clamp(input, Mathf.Min(m_minValue, m_maxValue), Mathf.Max(m_minValue, m_maxValue));
             if (m_wholeNumbers)
@@ -82,10 +71,7 @@ namespace UnityEngine.UI
                 return;
             }
             m_value = v;
-            if (notify)
-            {
-                m_onValueChanged.Invoke(v);
-            }
+            m_onValueChanged.Invoke(v);
         }
     }
 }
