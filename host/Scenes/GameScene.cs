@@ -173,7 +173,7 @@ namespace Host
                 Kit.Text(frame, "Caption", story[i]);
             }
             var cutscene = cut.Add<CutsceneView>("canvas", canvas, "canvasGroup", group, "frames", frames,
-                "skipButton", Kit.Button(cut, "Skip"), "frameDuration", 2f);
+                "frameDuration", 2f);
 
             GameObject lose = Hidden(root, "LoseScreen", out canvas, out group);
             Kit.Text(lose, "Title", "You died");

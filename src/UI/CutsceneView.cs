@@ -1,20 +1,18 @@
 using System;
 using DG.Tweening;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace UI
 {
     /// <summary>
     /// Intro cutscene: shows its frames one after another and raises Showed when the last one has
-    /// faded out or the cutscene is skipped.
+    /// faded out.
     /// </summary>
     public sealed class CutsceneView : GameScreen
     {
         [SerializeField] private Canvas canvas = null;
         [SerializeField] private CanvasGroup canvasGroup = null;
         [SerializeField] private CanvasGroup[] frames = null;
-        [SerializeField] private Button skipButton = null;
         [SerializeField] private float frameDuration = 2f;
         [SerializeField] private float fadeDuration = 0.3f;
         [SerializeField] private Ease fadeEase = Ease.OutQuad;
@@ -29,7 +27,6 @@ namespace UI
             _fadeTween?.Kill();
             canvas.enabled = true;
             canvasGroup.alpha = 0f;
-            skipButton.onClick.AddListener(OnSkipClicked);
 
             _fadeTween = canvasGroup.DOFade(1f, fadeDuration).SetEase(fadeEase);
         }
@@ -39,7 +36,6 @@ namespace UI
             _fadeTween?.Kill();
             _playSequence?.Kill();
             _playSequence = null;
-            skipButton.onClick.RemoveListener(OnSkipClicked);
 
             _fadeTween = canvasGroup.DOFade(0f, fadeDuration).SetEase(fadeEase).OnComplete(() => canvas.enabled = false);
         }
@@ -66,14 +62,6 @@ namespace UI
             }
             seq.OnComplete(Finish);
             _playSequence = seq;
-        }
-
-        private void OnSkipClicked()
-        {
-            // Skipping before Play or after the end does nothing.
-            if (_playSequence == null) return;
-            _playSequence.Kill();
-            Finish();
         }
 
         private void Finish()

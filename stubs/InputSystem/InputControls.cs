@@ -95,9 +95,7 @@ namespace UnityEngine.InputSystem.Controls
             _raw = false;
             _pressedSinceLatch = false;
             _releasedSinceLatch = false;
-            isPressed = false;
-            wasPressedThisFrame = false;
-            wasReleasedThisFrame = false;
+            Latch();
         }
     }
 

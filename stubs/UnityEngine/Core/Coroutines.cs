@@ -1,19 +1,14 @@
-// Stand-in for Unity's coroutines (yield null, nested routines, Coroutine, AsyncOperation) and Invoke, run after Update.
+// Stand-in for Unity's coroutines (the game yields null only) and Invoke, run after Update.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal MonoBehaviour m_owner;
-        internal readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
-        internal object m_wait;
+        internal IEnumerator m_routine;
         internal int m_waitFrame;
         internal bool m_done;
 
@@ -30,8 +25,7 @@ namespace UnityEngine
 
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
-            var c = new Coroutine { m_owner = owner };
-            c.m_stack.Push(routine);
+            var c = new Coroutine { m_owner = owner, m_routine = routine };
             s_all.Add(c);
             Advance(c);
             return c;
@@ -50,60 +44,25 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Runs the routine to its next yield; whatever it yields, it goes on in the next frame.</summary>
         private static void Advance(Coroutine c)
         {
-            while (!c.m_done)
+            bool moved;
+            try
             {
-                IEnumerator top = c.m_stack.Peek();
-                bool moved;
-                try
-                {
-                    moved = top.MoveNext();
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                    c.m_done = true;
-                    return;
-                }
-                if (c.m_done)
-                {
-                    return;
-                }
-                if (!moved)
-                {
-                    c.m_stack.Pop();
-                    if (c.m_stack.Count == 0)
-                    {
-                        c.m_done = true;
-                        return;
-                    }
-                    continue;
-                }
-                object y = top.Current;
-                if (y is IEnumerator nested)
-                {
-                    c.m_stack.Push(nested);
-                    continue;
-                }
-                c.m_wait = y;
-                c.m_waitFrame = Engine.s_frameCount;
+                moved = c.m_routine.MoveNext();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+                c.m_done = true;
                 return;
             }
-        }
-
-        private static bool Ready(Coroutine c)
-        {
-            switch (c.m_wait)
+            if (!moved)
             {
-                case Coroutine other:
-                    return other.m_done;
-                case AsyncOperation op:
-                    return op.isDone;
-                default:
-                    // null (and anything else): the next frame.
-                    return Engine.s_frameCount > c.m_waitFrame;
+                c.m_done = true;
             }
+            c.m_waitFrame = Engine.s_frameCount;
         }
 
         internal static void Tick()
@@ -123,7 +82,7 @@ namespace UnityEngine
                     c.m_done = true;
                     continue;
                 }
-                if (Ready(c))
+                if (Engine.s_frameCount > c.m_waitFrame)
                 {
                     Advance(c);
                 }
@@ -161,11 +120,11 @@ namespace UnityEngine
             });
         }
 
-        internal static void Cancel(MonoBehaviour owner, string method)
+        internal static void Cancel(MonoBehaviour owner)
         {
             foreach (Entry e in s_entries)
             {
-                if (ReferenceEquals(e.Owner, owner) && (method == null || e.Method == method))
+                if (ReferenceEquals(e.Owner, owner))
                 {
                     e.Cancelled = true;
                 }

@@ -307,41 +307,6 @@ namespace UnityEngine
             }
         }
 
-        internal static RectTransform MakeRectTransform(GameObject go)
-        {
-            if (go.m_transform is RectTransform existing)
-            {
-                return existing;
-            }
-            Transform old = go.m_transform;
-            var rt = new RectTransform
-            {
-                m_gameObject = go,
-                m_parent = old.m_parent,
-                m_localPosition = old.m_localPosition,
-                m_localRotation = old.m_localRotation,
-                m_localScale = old.m_localScale,
-            };
-            rt.m_children.AddRange(old.m_children);
-            foreach (Transform child in rt.m_children)
-            {
-                child.m_parent = rt;
-            }
-            if (old.m_parent != null)
-            {
-                int i = old.m_parent.m_children.IndexOf(old);
-                old.m_parent.m_children[i] = rt;
-            }
-            rt.EnsureId();
-            rt.m_seq = old.m_seq;
-            go.m_components[0] = rt;
-            go.m_transform = rt;
-            old.m_destroyed = true;
-            s_components.Add(rt);
-            s_version++;
-            return rt;
-        }
-
         internal static void AddRequiredComponents(GameObject go, Type type)
         {
             foreach (RequireComponent rc in type.GetCustomAttributes<RequireComponent>(true))
@@ -805,7 +770,7 @@ namespace UnityEngine
             if (c is MonoBehaviour mb)
             {
                 Coroutines.StopAll(mb);
-                Invokes.Cancel(mb, null);
+                Invokes.Cancel(mb);
                 s_behavioursDirty = true;
                 mb.CancelDestroyToken();
             }

@@ -103,10 +103,6 @@ namespace UnityEngine
             {
                 return m_transform;
             }
-            if (componentType == typeof(RectTransform))
-            {
-                return Engine.MakeRectTransform(this);
-            }
             Engine.AddRequiredComponents(this, componentType);
             if (Engine.IsSingleOnly(componentType) && GetComponent(componentType) != null)
             {

@@ -12,11 +12,7 @@ namespace UnityEngine
 
         static LayerMask() => ResetLayers();
 
-        public int value
-        {
-            get => m_Mask;
-            set => m_Mask = value;
-        }
+        public int value => m_Mask;
 
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
 

@@ -12,7 +12,7 @@ namespace UnityEngine
     }
 
     /// <summary>A running scene load (LoadSceneAsync): progress climbs over frames, then the scene is built.</summary>
-    public class AsyncOperation : YieldInstruction
+    public class AsyncOperation
     {
         public bool isDone { get; internal set; }
 

@@ -13,25 +13,14 @@ namespace UnityEngine.AI
     /// </summary>
     public class NavMeshAgent : Behaviour
     {
-        private float m_speed = 3.5f;
-        private float m_stoppingDistance;
         private bool m_hasPath;
         private Vector3 m_destination;
         private Vector3 m_velocity;
         private Vector3 m_nextPosition;
-        private bool m_isStopped;
 
-        public float speed
-        {
-            get => m_speed;
-            set => m_speed = value;
-        }
+        public float speed { get; set; } = 3.5f;
 
-        public float stoppingDistance
-        {
-            get => m_stoppingDistance;
-            set => m_stoppingDistance = value;
-        }
+        public float stoppingDistance { get; set; }
 
         public bool autoBraking { get; set; } = true;
 
@@ -45,11 +34,7 @@ namespace UnityEngine.AI
 
         public bool hasPath => m_hasPath;
 
-        public bool isStopped
-        {
-            get => m_isStopped;
-            set => m_isStopped = value;
-        }
+        public bool isStopped { get; set; }
 
         public Vector3 velocity => m_velocity;
 
@@ -111,7 +96,7 @@ namespace UnityEngine.AI
             }
             m_velocity = Vector3.zero;
             float remaining = remainingDistance;
-            if (!m_hasPath || m_isStopped || dt <= 0f || remaining <= m_stoppingDistance || remaining < 1e-5f)
+            if (!m_hasPath || isStopped || dt <= 0f || remaining <= stoppingDistance || remaining < 1e-5f)
             {
                 return;
             }
@@ -119,7 +104,7 @@ namespace UnityEngine.AI
             Vector3 dir = m_destination - from;
             dir.y = 0f;
             dir /= remaining;
-            float travel = Mathf.Min(m_speed * dt, remaining);
+            float travel = Mathf.Min(speed * dt, remaining);
             Vector3 to = from + dir * travel;
             m_velocity = dir * (travel / dt);
             m_nextPosition = to;

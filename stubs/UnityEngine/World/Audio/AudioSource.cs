@@ -9,17 +9,11 @@ namespace UnityEngine
     /// </summary>
     public class AudioSource : Behaviour
     {
-        private AudioClip m_clip;
         private float m_volume = 1f;
-        private float m_pitch = 1f;
         private bool m_playing;
         private float m_time;
 
-        public AudioClip clip
-        {
-            get => m_clip;
-            set => m_clip = value;
-        }
+        public AudioClip clip { get; set; }
 
         public float volume
         {
@@ -27,11 +21,7 @@ namespace UnityEngine
             set => m_volume = Mathf.Clamp01(value);
         }
 
-        public float pitch
-        {
-            get => m_pitch;
-            set => m_pitch = value;
-        }
+        public float pitch { get; set; } = 1f;
 
         public bool loop { get; set; }
 
@@ -43,7 +33,7 @@ namespace UnityEngine
         {
             WorldLoop.Hook();
             m_time = 0f;
-            m_playing = m_clip != null;
+            m_playing = clip != null;
         }
 
         public void Stop()
@@ -58,8 +48,8 @@ namespace UnityEngine
             {
                 return;
             }
-            m_time += unscaledDeltaTime * Mathf.Abs(m_pitch);
-            float length = m_clip != null ? m_clip.length : 0f;
+            m_time += unscaledDeltaTime * Mathf.Abs(pitch);
+            float length = clip != null ? clip.length : 0f;
             if (m_time >= length)
             {
                 if (loop && length > 0f)

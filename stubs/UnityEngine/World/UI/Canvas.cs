@@ -9,8 +9,6 @@ namespace UnityEngine
     public class CanvasGroup : Behaviour
     {
         private float m_alpha = 1f;
-        private bool m_interactable = true;
-        private bool m_blocksRaycasts = true;
 
         public float alpha
         {
@@ -18,17 +16,9 @@ namespace UnityEngine
             set => m_alpha = Mathf.Clamp01(value);
         }
 
-        public bool interactable
-        {
-            get => m_interactable;
-            set => m_interactable = value;
-        }
+        public bool interactable { get; set; } = true;
 
-        public bool blocksRaycasts
-        {
-            get => m_blocksRaycasts;
-            set => m_blocksRaycasts = value;
-        }
+        public bool blocksRaycasts { get; set; } = true;
 
         public bool ignoreParentGroups { get; set; }
     }
