@@ -85,7 +85,12 @@ namespace Host
             }
             foreach (Image image in UiQuery.Visible<Image>())
             {
-                if (image.enabled && IsFilled(image)) Add(image, $"fill {image.name} = {Num(image.fillAmount)}");
+                if (image.enabled && image.fillAmount < 0.999f) Add(image, $"fill {image.name} = {Num(image.fillAmount)}");
+            }
+            // A row of images lit one by one (the loading cells) shows how many are lit.
+            foreach (var row in UiQuery.Visible<Image>().Where(i => i.GetComponent<Selectable>() == null).GroupBy(i => i.transform.parent).Where(g => g.Count() > 2))
+            {
+                Add(row.First(), $"images {row.Key.name}: {row.Count(i => i.enabled)}/{row.Count()} shown");
             }
             foreach (TextMeshProUGUI text in UiQuery.Visible<TextMeshProUGUI>())
             {
@@ -106,16 +111,6 @@ namespace Host
         }
 
         private static string Disabled(Behaviour control) => UiQuery.IsUsable(control) ? "" : " (disabled)";
-
-        /// <summary>
-        /// Images drawn as filled show their fill. The Image stand-in has no type, so there a fill
-        /// shows once it is below one; a stand-in with a type is read by name.
-        /// </summary>
-        private static bool IsFilled(Image image)
-        {
-            object type = Peek.Get<object>(image, "type");
-            return type != null ? type.ToString() == "Filled" : image.fillAmount < 0.999f;
-        }
 
         private static void PrintDialogue(TextWriter output)
         {

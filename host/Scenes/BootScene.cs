@@ -26,7 +26,6 @@ namespace Host
 
             GameObject loading = Kit.Canvas(null, "LoadingScreen", out Canvas canvas, out CanvasGroup group);
             Kit.Text(loading, "Title", "Loading...");
-            Slider progress = Kit.Slider(loading, "Progress", 0f);
             GameObject row = Kit.Ui(loading, "Cells");
             var cells = new Image[33];
             for (int i = 0; i < cells.Length; i++)
@@ -34,7 +33,7 @@ namespace Host
                 cells[i] = Kit.Image(row, $"Cell{i + 1}");
                 cells[i].enabled = false;
             }
-            loading.Add<LoadingScreen>("canvas", canvas, "canvasGroup", group, "progressSlider", progress, "cells", cells);
+            loading.Add<LoadingScreen>("canvas", canvas, "canvasGroup", group, "cells", cells);
 
             Kit.Root("InputManager").Add<InputManager>();
 
