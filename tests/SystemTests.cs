@@ -166,13 +166,15 @@ namespace Tests
         }
 
         [Fact]
-        public void Job26_DeadLayerSetter_MovesObjectToItsMaskLayer()
+        public void Job26_DeadLayerSetter_DeathClipMovesTheBodyToItsMaskLayer()
         {
             Start(sandbox: true);
             Run("wait 1.2");
             var setter = All<DeadLayerSetter>().First();
-            Assert.NotEqual(LayerMask.NameToLayer("Dead"), setter.gameObject.layer);
-            setter.Apply();
+            Run("tap k");
+            // EnemyHealth moved it at death already; the death clip's event must move it again.
+            setter.gameObject.layer = 0;
+            Run("wait 4");
             Assert.Equal(LayerMask.NameToLayer("Dead"), setter.gameObject.layer);
         }
     }

@@ -106,6 +106,9 @@ namespace Host
             visual.Add<DeadLayerSetter>("deadMask", Kit.Mask("Dead"));
 
             Animator animator = Kit.Animator(visual, "idle");
+            // The death clip holds its last pose and ends by moving the visual to the dead layer.
+            animator.AddState("die", 1f, MeleeEnemyAnimatorController.DieTrigger, loop: true);
+            animator.AddEvent("die", 0.9f, "Apply");
             if (ranged)
             {
                 animator.State("attack", 0.9f, RangedEnemyAnimatorController.AttackTrigger, (0.45f, "Throw"))

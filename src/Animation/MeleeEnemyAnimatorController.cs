@@ -12,7 +12,7 @@ namespace Animation
         public const string SpeedParam = "speed";
         public const string StunnedParam = "stunned";
         public const string CaughtParam = "caught";
-        public const string DeadParam = "dead";
+        public const string DieTrigger = "die";
         public const string HitIndexParam = "hitIndex";
         public const string HitTrigger = "hit";
         public const string AttackTrigger = "attack";
@@ -25,7 +25,7 @@ namespace Animation
 
         public void SetCatch(bool value) => animator.SetBool(CaughtParam, value);
 
-        public void SetDied() => animator.SetBool(DeadParam, true);
+        public void SetDied() => animator.SetTrigger(DieTrigger);
 
         public void SetAttackTrigger() => animator.SetTrigger(AttackTrigger);
 
