@@ -104,7 +104,7 @@ namespace UnityEngine
                     continue;
                 }
                 Shape s = c.WorldShape();
-                if (swept.BoundsOverlap(s, 0.05f))
+                if (swept.BoundsOverlap(s, 0.05f) && !Physics.StartsInsideMovingBody(new List<Collider> { this }, c))
                 {
                     others.Add((c, s));
                 }

@@ -143,7 +143,8 @@ namespace UnityEngine
             var others = new List<Collider>();
             foreach (var c in solids)
             {
-                if (c != null && !c.transform.IsChildOf(transform) && c.attachedRigidbody != this && own.Count > 0)
+                if (c != null && !c.transform.IsChildOf(transform) && c.attachedRigidbody != this && own.Count > 0
+                    && !Physics.StartsInsideMovingBody(own, c))
                 {
                     others.Add(c);
                 }
