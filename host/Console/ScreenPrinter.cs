@@ -174,8 +174,8 @@ namespace Host
         private static string GateState(LevelGate gate)
         {
             Vector3 position = gate.transform.position;
-            float toRaised = Vector3.Distance(position, Peek.Get<Vector3>(gate, "raisedPosition"));
-            float toLowered = Vector3.Distance(position, Peek.Get<Vector3>(gate, "loweredPosition"));
+            float toRaised = Vector3.Distance(position, (Vector3)Wire.Get(gate, "raisedPosition"));
+            float toLowered = Vector3.Distance(position, (Vector3)Wire.Get(gate, "loweredPosition"));
             string nearer = toRaised <= toLowered ? "raised" : "lowered";
             return Mathf.Min(toRaised, toLowered) > 0.01f ? $"moving (nearer {nearer})" : nearer;
         }
