@@ -9,15 +9,16 @@ namespace Host
     {
         /// <summary>
         /// `dotnet run --project host` starts the game at the boot scene;
-        /// `dotnet run --project host -- sandbox` builds the formation test scene instead.
+        /// `-- sandbox` builds the level tracker's test scene instead, `-- formations` the formation
+        /// runner's.
         /// Commands are read from standard input until `quit`, the end of input, or Application.Quit.
         /// </summary>
         public static int Main(string[] args)
         {
-            bool sandbox = args.Length > 0 && string.Equals(args[0], "sandbox", StringComparison.OrdinalIgnoreCase);
+            string scene = args.Length > 0 ? args[0].ToLowerInvariant() : null;
             var commands = new Commands(System.Console.Out);
 
-            Start(sandbox);
+            Start(scene == "sandbox" ? SceneBuilder.Sandbox : scene == "formations" ? SceneBuilder.Formations : SceneBuilder.Boot);
             if (Engine.QuitRequested)
             {
                 commands.ReportQuit();
@@ -29,14 +30,14 @@ namespace Host
         }
 
         /// <summary>Boots the engine and loads the first scene; also used by tests.</summary>
-        public static void Start(bool sandbox)
+        public static void Start(int scene)
         {
             Engine.Boot();
             SceneBuilder.Layers();
             SceneBuilder.RegisterAll();
             try
             {
-                SceneManager.LoadScene(sandbox ? SceneBuilder.Sandbox : SceneBuilder.Boot);
+                SceneManager.LoadScene(scene);
             }
             catch (Exception e)
             {

@@ -78,7 +78,9 @@ public class TestLevelTracker : MonoBehaviour
         if (Keyboard.current.mKey.wasPressedThisFrame && pendingWave != null)
         {
             pendingWave.Release();
-            pendingWave = null;
+            // Before arrival nothing is released, so the handle stays for a later M.
+            if (pendingWave.WaitArrival().GetAwaiter().IsCompleted)
+                pendingWave = null;
             Debug.Log("[Test] Wave released");
         }
     }

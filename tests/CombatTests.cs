@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Boss;
 using Enemy;
+using Host;
 using EnemyIsYou.Enemy;
 using Selvero.TurretSystem;
 using Traps;
@@ -16,8 +17,6 @@ namespace Tests
     public class CombatTests : GameFixture
     {
         private static IEnumerable<EnemyHealth> Living => All<EnemyHealth>().Where(e => e.CurrentHealth > 0);
-
-        private string Aim(Vector3 p) => Run($"aim {p.x.ToString(System.Globalization.CultureInfo.InvariantCulture)} {p.z.ToString(System.Globalization.CultureInfo.InvariantCulture)}");
 
         /// <summary>Level 2 just after its first dialogue: the player moves, dashes and attacks.</summary>
         private void Level2Play()
@@ -89,8 +88,8 @@ namespace Tests
         [Fact]
         public void Job10_RangedEnemy_ChasesIntoRangeAndShootsAnArc_DiesOnK()
         {
-            Start(sandbox: true);
-            Run("wait 1.2");
+            Start(SceneBuilder.Sandbox);
+            Run("wait 0.6", "tap n", "wait 3", "tap m");
             var ranged = All<RangedEnemyBrain>().First();
             var target = GameObjectNamed("Dummy").transform.position;
             float far = Vector3.Distance(ranged.transform.position, target);
@@ -107,11 +106,12 @@ namespace Tests
             Assert.True(top > launch + 0.3f);
 
             Run("tap k", "wait 0.1");
+            Assert.NotEmpty(All<RangedEnemyBrain>());
             Assert.True(All<RangedEnemyBrain>().All(r => r.IsDead));
         }
 
         [Fact]
-        public void Job11_Boss_AttacksShowsHudBar_ThrownEnemiesHurtItIntoPhase2()
+        public void Job11_Boss_AttacksShowsHudBar_ThrownEnemiesHurtItIntoPhase3()
         {
             PlayLevel3ToStaff();
             SkipDialogue();
@@ -120,27 +120,32 @@ namespace Tests
             Assert.True(WaitUntil(Fired, 10f, 1f / 60f));
             Assert.Contains("slider BossHealthBar = 1", Screen());
 
-            for (int hits = 0; hits < 2; hits++)
+            // Each caught enemy thrown at the boss hits it once; into phase 3 the throws come from
+            // about 15 m, where the flying body can reach the boss in the frame its sweep does.
+            for (int hits = 0; hits < 4; hits++)
             {
                 int before = boss.Health.Current;
-                Assert.True(WaitUntil(() => ThrowEnemyAt(boss) && boss.Health.Current < before, 20f), Screen());
+                for (int i = 0; i < 100 && !ThrowFrom(boss, hits < 2 ? 0f : 15f); i++)
+                {
+                    Run("wait 0.2");
+                }
+                Assert.Equal(before - 1, boss.Health.Current);
             }
-            Assert.Equal(4, boss.Health.Current);
-            Assert.Equal(BossPhase.Phase2, boss.CurrentPhase);
+            Assert.Equal(BossPhase.Phase3, boss.CurrentPhase);
             Run("wait 0.5");
-            Assert.Contains("slider BossHealthBar = 0.67", Screen());
+            Assert.Contains("slider BossHealthBar = 0.33", Screen());
         }
 
-        /// <summary>Catches the nearest living enemy with the right button and throws it at the boss.</summary>
-        private bool ThrowEnemyAt(BossBrain boss)
+        /// <summary>Walks to the distance from the boss, unless 0, then catches and throws an enemy at it.</summary>
+        private bool ThrowFrom(BossBrain boss, float distance)
         {
-            var enemy = Living.OrderBy(e => Vector3.Distance(e.transform.position, Player.transform.position)).FirstOrDefault();
-            if (enemy == null || Vector3.Distance(enemy.transform.position, Player.transform.position) > 12f) return false;
-            Aim(enemy.transform.position);
-            Run("hold right", "wait 0.4");
-            Aim(boss.transform.position);
-            Run("drop right", "wait 1");
-            return true;
+            if (distance > 0f)
+            {
+                Vector3 away = Player.transform.position - boss.transform.position;
+                away.y = 0f;
+                WalkTo(boss.transform.position + away.normalized * distance);
+            }
+            return ThrowEnemyAt(boss);
         }
 
         [Fact]

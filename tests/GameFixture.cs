@@ -66,7 +66,7 @@ namespace Tests
 
         // ---- Driving the host ---------------------------------------------------------------
 
-        protected void Start(bool sandbox = false) => Program.Start(sandbox);
+        protected void Start(int scene = SceneBuilder.Boot) => Program.Start(scene);
 
         /// <summary>Runs host commands as typed; returns what they printed.</summary>
         protected string Run(params string[] lines)
@@ -154,7 +154,7 @@ namespace Tests
         protected void StartLevel1()
         {
             BootToMenu();
-            Run("ui Start", "wait 0.5", "ui Skip");
+            Run("ui Start", "wait 0.5");
             DialogueUntil("Where am I");
         }
 
@@ -196,6 +196,18 @@ namespace Tests
             }
         }
 
+        /// <summary>Level 2 from its start into its second wave, which holds the exit gate.</summary>
+        protected void PlayLevel2ToExitGateWave()
+        {
+            SkipUntil("A second hall");
+            SkipUntil("The turret wall rises", 8f);
+            SkipUntil("They wait at the far end", 15f);
+            KillUntil("They keep coming");
+            SkipDialogue();
+            Run("wait 1");
+            Assert.Contains("lvl2_exit_gate lowered", Screen());
+        }
+
         /// <summary>Level 3 from a saved game, through its dialogues, to the staff's zone.</summary>
         protected void PlayLevel3ToStaff(Action beforeWalk = null)
         {
@@ -207,21 +219,42 @@ namespace Tests
             DialogueUntil("The staff is yours");
         }
 
-        /// <summary>Level 3 to the Win screen: the boss takes six hits as from thrown enemies.</summary>
+        /// <summary>Level 3 to the Win screen: the boss dies from thrown enemies.</summary>
         protected void PlayLevel3ToWin()
         {
             PlayLevel3ToStaff();
             SkipDialogue();
-            Run("wait 1");
-            var boss = Boss.BossBrain.Instance;
-            for (int i = 0; i < 6; i++)
-            {
-                boss.TakeDamage(new HitData(1, Vector3.forward, boss.transform.position));
-            }
+            KillBossByThrows();
             SkipUntil("It is over", 10f);
             Assert.True(WaitUntil(() => State == GameStateType.Win, 5f));
             Run("wait 0.5");
         }
+
+        /// <summary>Catches the nearest living enemy with the right button and throws it at the boss; false when none was caught.</summary>
+        protected bool ThrowEnemyAt(Boss.BossBrain boss)
+        {
+            var enemy = All<EnemyIsYou.Enemy.EnemyHealth>().Where(e => e.CurrentHealth > 0)
+                .OrderBy(e => Vector3.Distance(e.transform.position, Player.transform.position)).FirstOrDefault();
+            if (enemy == null || Vector3.Distance(enemy.transform.position, Player.transform.position) > 12f) return false;
+            Aim(enemy.transform.position);
+            Run("hold right", "wait 0.4");
+            bool caught = Find<CatchAbility>().IsSucking;
+            Aim(boss.transform.position);
+            Run("drop right", "wait 1");
+            return caught;
+        }
+
+        protected void KillBossByThrows()
+        {
+            var boss = Boss.BossBrain.Instance;
+            for (int i = 0; i < 300 && !boss.IsDead; i++)
+            {
+                if (!ThrowEnemyAt(boss)) Run("wait 0.2");
+            }
+            Assert.True(boss.IsDead, Screen());
+        }
+
+        protected string Aim(Vector3 p) => Run($"aim {p.x.ToString(System.Globalization.CultureInfo.InvariantCulture)} {p.z.ToString(System.Globalization.CultureInfo.InvariantCulture)}");
 
         /// <summary>Clicks through every line of the dialogue that is shown.</summary>
         protected void SkipDialogue()

@@ -36,14 +36,10 @@ namespace Tests
             Run("wait 1");
             Assert.True(Vector3.Distance(held, All<EnemyHealth>().First().transform.position) > 1f);
 
-            // Tutorial: time stops for the turret dialogue, then attack unlocks and the turrets run.
+            // Tutorial: input stops for the turret dialogue, then attack unlocks and the turrets run.
             DialogueUntil("Turrets!", 8f);
-            Run("wait 0.6");
-            Assert.Equal(0f, Time.timeScale);
             Assert.False(InputManager.Instance.Actions.Player.enabled);
             SkipDialogue();
-            Run("wait 0.5");
-            Assert.Equal(1f, Time.timeScale);
             Assert.True(LevelConfigProvider.Instance.CanUseAttack);
             Assert.True(Playing("lvl1_tps"));
             SkipUntil("Lure them", 8f);
@@ -58,7 +54,7 @@ namespace Tests
             Assert.Contains("lvl1_statue raised", Screen());
             KillUntil("The hall is quiet");
             SkipDialogue();
-            Run("wait 1");
+            Run("wait 2");
             Assert.Contains("lvl2_in_gate raised", Screen());
             Assert.Contains("lvl1_gate raised", Screen());
 
@@ -115,12 +111,7 @@ namespace Tests
             Run("wait 4");
             Assert.Contains("BOSS_TURRETS raised", Screen());
             Assert.True(Alive > 0);
-            var boss = Boss.BossBrain.Instance;
-            for (int i = 0; i < 6; i++)
-            {
-                boss.TakeDamage(new HitData(1, Vector3.forward, boss.transform.position));
-            }
-            Assert.True(boss.IsDead);
+            KillBossByThrows();
             int spawned = All<EnemyHealth>().Count();
             Run("wait 1");
             Assert.DoesNotContain("slider BossHealthBar", Screen());

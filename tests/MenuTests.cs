@@ -106,8 +106,8 @@ namespace Tests
         public void Job20_Lose_ScreenAfterDeath_RetryReturnsToPlayableMenu()
         {
             ContinueToLevel(1);
-            SkipUntil("A second hall");
-            Run("tap f12", "ui KillPlayer", "wait 1");
+            PlayLevel2ToExitGateWave();
+            Run("ui KillPlayer", "wait 1");
             Assert.Equal(GameStateType.Lose, State);
             Assert.Contains("music: music_lose", Screen());
             Assert.DoesNotContain("canvas LoseScreen", Screen());
@@ -116,8 +116,14 @@ namespace Tests
             Assert.Contains("canvas LoseScreen", Screen());
             Run("ui Retry");
             Assert.True(WaitUntil(() => State == GameStateType.MainMenu && Screen().Contains("music: music_menu"), 8f), Screen());
-            Run("wait 0.5", "ui Start", "wait 0.5");
-            Assert.Equal(GameStateType.CutScene, State);
+
+            // The level plays again from its start; the stopped wave no longer holds the exit gate.
+            Run("wait 0.5", "ui Continue");
+            Assert.Equal(GameStateType.Gameplay, State);
+            PlayLevel2ToExitGateWave();
+            KillUntil("One more dash");
+            Run("wait 1");
+            Assert.Contains("lvl2_exit_gate raised", Screen());
         }
 
         [Fact]
@@ -128,8 +134,8 @@ namespace Tests
             Assert.Contains("music: music_win", Screen());
             Run("ui Back");
             Assert.True(WaitUntil(() => State == GameStateType.MainMenu && Screen().Contains("music: music_menu"), 8f), Screen());
-            Run("wait 0.5", "ui Start", "wait 0.5");
-            Assert.Equal(GameStateType.CutScene, State);
+            Run("wait 0.5", "ui Continue");
+            DialogueUntil("So you are the one");
         }
 
         [Fact]
@@ -144,6 +150,7 @@ namespace Tests
             Assert.Equal(3000, Player.Health.Current);
 
             var melee = All<Enemy.MeleeEnemyBrain>().ToList();
+            Assert.NotEmpty(melee);
             Run("ui ClearTargets");
             Assert.All(melee, m => Assert.Null(Wire.Get(m, "player")));
             Run("ui SetTargets");

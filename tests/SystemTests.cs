@@ -6,6 +6,7 @@ using Audio;
 using CameraManagement;
 using Cysharp.Threading.Tasks;
 using Enemy;
+using Host;
 using EnemyIsYou;
 using EnemyIsYou.Dialogue;
 using EnemyIsYou.Enemy;
@@ -45,7 +46,7 @@ namespace Tests
             Assert.Equal(0f, noise.AmplitudeGain);
 
             ResetAll();
-            Start(sandbox: true);
+            Start(SceneBuilder.Sandbox);
             Run("wait 0.1");
             Transform cam = Camera.main.transform;
             Vector3 from = cam.position;
@@ -54,19 +55,24 @@ namespace Tests
         }
 
         [Fact]
-        public void Job16_HitStop_HeavyDamageSlowsTimeThenRestores_PauseAndResume()
+        public void Job16_HitStop_HeavyDamageSlowsTimeThenRestores_TutorialPausesAndResumes()
         {
-            Start(sandbox: true);
+            Start(SceneBuilder.Sandbox);
             Run("wait 1.2", "tap k");
             Assert.True(Time.timeScale < 0.2f);
             Run("wait 1");
             Assert.Equal(1f, Time.timeScale);
 
-            HitStopSystem.Instance.PauseTime();
+            // Level 1's turret tutorial stops time while its dialogue is shown.
+            ResetAll();
+            StartLevel1();
+            SkipDialogue();
+            SkipUntil("They stopped");
+            DialogueUntil("Turrets!", 8f);
             Run("wait 0.6");
             Assert.Equal(0f, Time.timeScale);
-            HitStopSystem.Instance.ResumeTime();
-            Run("wait 0.4");
+            SkipDialogue();
+            Run("wait 0.5");
             Assert.Equal(1f, Time.timeScale);
         }
 
@@ -82,7 +88,7 @@ namespace Tests
             Assert.Equal(2, Engine.Components<AudioEmitter>(true).Count());
 
             ResetAll();
-            Start(sandbox: true);
+            Start(SceneBuilder.Sandbox);
             Run("wait 1.2", "tap k");
             Assert.NotEmpty(All<ImpactEffect>());
             Assert.Contains("impact", Sounds());
@@ -93,21 +99,22 @@ namespace Tests
         [Fact]
         public void Job18_Hud_HealthBarDashIndicatorAndTooltip()
         {
-            ContinueToLevel(1);
-            SkipUntil("A second hall");
+            ContinueToLevel(2);
+            SkipUntil("So you are the one");
+            SkipUntil("Find the staff");
             Assert.Contains("slider HealthBar = 1", Screen());
             HitPlayer(600);
             Run("wait 1.5");
             Assert.Contains("slider HealthBar = 0.8", Screen());
 
-            Image first = Find<Image>("DashCharge1"), second = Find<Image>("DashCharge2");
-            Assert.True(first.gameObject.activeSelf);
-            Assert.False(second.gameObject.activeSelf);
-            Assert.Equal(1f, first.fillAmount);
+            // Two charges: after a dash the ready one stays full and the spent one refills.
+            Assert.True(Find<Image>("DashCharge2").gameObject.activeSelf);
+            Assert.DoesNotContain("fill DashCharge", Screen());
             Run("tap space", "wait 0.5");
-            Assert.True(first.fillAmount < 0.5f);
+            Assert.Contains("fill DashCharge2", Screen());
+            Assert.DoesNotContain("fill DashCharge1", Screen());
             Run("wait 2");
-            Assert.Equal(1f, first.fillAmount);
+            Assert.DoesNotContain("fill DashCharge", Screen());
 
             TooltipPopUp.Instance.Show("Press Space to dash");
             Run("wait 0.5");
@@ -146,8 +153,9 @@ namespace Tests
         [Fact]
         public void Job25_Sandbox_TrackerKeysNMK_FormationRunnerClearsAndSpawnsCircle()
         {
-            Start(sandbox: true);
-            Run("wait 3");
+            Start(SceneBuilder.Sandbox);
+            // M before the squad arrives releases nothing and keeps the wave for a later M.
+            Run("wait 0.6", "tap m", "wait 3");
             var held = All<MeleeEnemyBrain>().Where(b => !b.enabled).ToList();
             Assert.Equal(3, held.Count);
             Run("tap m");
@@ -157,8 +165,13 @@ namespace Tests
             Run("tap k");
             Assert.All(All<EnemyHealth>(), e => Assert.True(e.CurrentHealth <= 0));
 
-            // At the next formation the runner clears every enemy and spawns six on a circle.
-            Assert.True(WaitUntil(() => All<EnemyHealth>().Count(e => e.CurrentHealth > 0) == 6, 4f, 1f / 60f));
+            // At the next formation the runner clears the square and spawns six on a circle.
+            ResetAll();
+            Start(SceneBuilder.Formations);
+            Run("wait 1.2");
+            var square = All<EnemyHealth>().ToList();
+            Assert.Equal(6, square.Count);
+            Assert.True(WaitUntil(() => square.All(e => e == null), 4f, 1f / 60f));
             Assert.Equal(6, All<EnemyHealth>().Count());
             Vector3 center = GameObjectNamed("sb_center").transform.position;
             var radii = All<EnemyHealth>().Select(e => Vector3.Distance(Vector3.Scale(e.transform.position - center, new Vector3(1f, 0f, 1f)), Vector3.zero)).ToList();
@@ -168,7 +181,7 @@ namespace Tests
         [Fact]
         public void Job26_DeadLayerSetter_DeathClipMovesTheBodyToItsMaskLayer()
         {
-            Start(sandbox: true);
+            Start(SceneBuilder.Sandbox);
             Run("wait 1.2");
             var setter = All<DeadLayerSetter>().First();
             Run("tap k");

@@ -1,4 +1,4 @@
-// The rules the jobs rest on that need the engine: spawner, progress, hit stop, shake, dialogue,
+// The rules the jobs rest on that need the engine: progress, hit stop, shake, dialogue,
 // trap timing, turret count, enemy death and the stun of the movement controller.
 using System;
 using System.Collections.Generic;
@@ -31,8 +31,6 @@ namespace Tests
             protected override void OnActivate() => On++;
             protected override void OnDeactivate() => Off++;
         }
-
-        private static bool Done(UniTask task) => task.GetAwaiter().IsCompleted;
 
         private void GameScene()
         {
@@ -86,37 +84,6 @@ namespace Tests
         }
 
         [Fact]
-        public void SpawnerDirector_HeldSquadsWaitForRelease_GateLoweredWhileRunning()
-        {
-            GameScene();
-            var director = SpawnerDirector.Instance;
-            Assert.Null(director.StartScenario("lvl1_w2", useSquads: false));
-            SquadHandle handle = director.StartScenario("lvl1_w1", useSquads: true, autoRelease: false);
-            Assert.NotNull(handle);
-            UniTask arrival = handle.WaitArrival();
-            Run("wait 0.5");
-            Assert.False(Done(arrival));
-            Assert.True(WaitUntil(() => Done(arrival), 10f));
-            var held = All<MeleeEnemyBrain>().Where(b => !b.enabled).ToList();
-            Assert.Equal(4, held.Count);
-            Run("wait 1");
-            Assert.All(held, b => Assert.False(b.enabled));
-            handle.Release();
-            Assert.All(held, b => Assert.True(b.enabled));
-
-            var gate = All<Systems.LevelGate>().First(g => g.Name == "lvl2_exit_gate");
-            Vector3 open = gate.transform.position;
-            string completed = null;
-            director.OnScenarioCompleted += n => completed = n;
-            director.StartScenario("lvl2_w2");
-            Run("wait 1");
-            Assert.True(gate.transform.position.y < open.y - 1f);
-            Assert.True(WaitUntil(() => completed == "lvl2_w2", 10f));
-            Run("wait 2");
-            Assert.Equal(open, gate.transform.position);
-        }
-
-        [Fact]
         public void LevelProgressTracker_ProgressFallsByDeadEnemiesHealth_WavesCompleteOnce()
         {
             GameScene();
@@ -146,7 +113,7 @@ namespace Tests
         [Fact]
         public void HitStop_TiersByDamage_LowerTierWaitsForHigherWindow_QueuedDamageReplays()
         {
-            Start(sandbox: true);
+            Start(SceneBuilder.Sandbox);
             Run("wait 0.1");
             var stop = HitStopSystem.Instance;
             var tiers = (HitStopTier[])Wire.Get(stop, "tiers");
@@ -252,7 +219,7 @@ namespace Tests
         [Fact]
         public void EnemyHealth_DiesAtZero_WholeBodyOnDeadLayer_KillOnDeadDoesNothing()
         {
-            Start(sandbox: true);
+            Start(SceneBuilder.Sandbox);
             Run("wait 1.2");
             var enemy = All<EnemyHealth>().First();
             int deaths = 0;

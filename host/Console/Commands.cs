@@ -126,7 +126,6 @@ namespace Host
                     ScreenPrinter.Print(output);
                     break;
                 case "quit":
-                case "exit":
                     output.WriteLine("bye");
                     Ended = true;
                     break;
@@ -211,28 +210,10 @@ namespace Host
             {
                 button = PointerEventData.InputButton.Left,
             };
-            bool clickHandled = false;
             Send<IPointerEnterHandler>(target, h => h.OnPointerEnter(data));
             Send<IPointerDownHandler>(target, h => h.OnPointerDown(data));
             Send<IPointerUpHandler>(target, h => h.OnPointerUp(data));
-            Send<IPointerClickHandler>(target, h =>
-            {
-                if (h is Button) clickHandled = true;
-                h.OnPointerClick(data);
-            });
-
-            // A Button that does not take pointer clicks itself still reacts like Unity's.
-            if (!clickHandled && target != null && button != null && button.interactable)
-            {
-                try
-                {
-                    button.onClick.Invoke();
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                }
-            }
+            Send<IPointerClickHandler>(target, h => h.OnPointerClick(data));
         }
 
         /// <summary>Sends one pointer event to every enabled component of the object, as Unity's event system does.</summary>

@@ -19,7 +19,6 @@ namespace Host
             ["k"] = Key.K,
             ["n"] = Key.N,
             ["m"] = Key.M,
-            ["enter"] = Key.Enter,
         };
 
         public static IEnumerable<string> KeyNames => Keys.Keys;

@@ -5,7 +5,7 @@ namespace Host
 {
     public static class SceneBuilder
     {
-        public const int Boot = 0, Game = 1, Sandbox = 2;
+        public const int Boot = 0, Game = 1, Sandbox = 2, Formations = 3;
 
         /// <summary>Unity's built-in layers and the ones the scenes and the game use.</summary>
         public static void Layers()
@@ -28,7 +28,8 @@ namespace Host
         {
             Engine.RegisterScene(Boot, "Boot", BootScene.Build);
             Engine.RegisterScene(Game, "Game", GameScene.Build);
-            Engine.RegisterScene(Sandbox, "Sandbox", SandboxScene.Build);
+            Engine.RegisterScene(Sandbox, "Sandbox", () => SandboxScene.Build(formations: false));
+            Engine.RegisterScene(Formations, "Formations", () => SandboxScene.Build(formations: true));
         }
     }
 }

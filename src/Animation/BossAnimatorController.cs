@@ -13,11 +13,11 @@ namespace Animation
         public const string IdleState = "idle";
         public const string IdleArmedState = "idle_armed 0";
 
-        public const string SpeedParam = "speed";
-        public const string XParam = "x";
-        public const string ZParam = "z";
-        public const string DistanceParam = "distance";
-        public const string ArmedParam = "isArmed";
+        private const string SpeedParam = "speed";
+        private const string XParam = "x";
+        private const string ZParam = "z";
+        private const string DistanceParam = "distance";
+        private const string ArmedParam = "isArmed";
         public const string BurstShotTrigger = "burstShot";
         public const string SingleShotTrigger = "singleShot";
         public const string AutoShotTrigger = "autoShot";
@@ -26,7 +26,7 @@ namespace Animation
         public const string HitTrigger = "hit";
         public const string DieTrigger = "die";
 
-        [SerializeField] private Animator animator = null;
+        [SerializeField] private Animator animator;
 
         public void SetSpeed(float speed) => animator.SetFloat(SpeedParam, speed);
 

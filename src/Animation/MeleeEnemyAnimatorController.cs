@@ -9,15 +9,15 @@ namespace Animation
     public class MeleeEnemyAnimatorController : MonoBehaviour
     {
         // "speed" is also what SquadDirector sets directly while a squad marches.
-        public const string SpeedParam = "speed";
-        public const string StunnedParam = "stunned";
-        public const string CaughtParam = "caught";
+        private const string SpeedParam = "speed";
+        private const string StunnedParam = "stunned";
+        private const string CaughtParam = "caught";
         public const string DieTrigger = "die";
-        public const string HitIndexParam = "hitIndex";
+        private const string HitIndexParam = "hitIndex";
         public const string HitTrigger = "hit";
         public const string AttackTrigger = "attack";
 
-        [SerializeField] private Animator animator = null;
+        [SerializeField] private Animator animator;
 
         public void SetSpeed(float speed) => animator.SetFloat(SpeedParam, speed);
 

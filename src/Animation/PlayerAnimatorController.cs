@@ -8,14 +8,14 @@ namespace Animation
     /// </summary>
     public class PlayerAnimatorController : MonoBehaviour
     {
-        public const string SpeedParam = "speed";
-        public const string XParam = "x";
-        public const string ZParam = "z";
-        public const string DashingParam = "dashing";
-        public const string DeadParam = "dead";
+        private const string SpeedParam = "speed";
+        private const string XParam = "x";
+        private const string ZParam = "z";
+        private const string DashingParam = "dashing";
+        private const string DeadParam = "dead";
         public const string AttackTrigger = "attack";
 
-        [SerializeField] private Animator animator = null;
+        [SerializeField] private Animator animator;
 
         /// <summary>
         /// localVelocity is the move direction in the visual's space: x strafes, z goes forward.

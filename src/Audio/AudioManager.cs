@@ -14,10 +14,10 @@ namespace Audio
     public class AudioManager : MonoBehaviour
     {
         // Exposed mixer parameters; the volume names are also the PlayerPrefs keys.
-        public const string MasterVolumeParam = "MasterVolume";
+        private const string MasterVolumeParam = "MasterVolume";
         public const string MusicVolumeParam = "MusicVolume";
-        public const string SoundsVolumeParam = "SoundsVolume";
-        public const string HitStopCutoffParam = "HitStopCutoff";
+        private const string SoundsVolumeParam = "SoundsVolume";
+        private const string HitStopCutoffParam = "HitStopCutoff";
 
         [Serializable]
         public struct SoundEntry
@@ -27,17 +27,17 @@ namespace Audio
         }
 
         [Header("Mixer")]
-        [SerializeField] private AudioMixer mixer = null;
+        [SerializeField] private AudioMixer mixer;
         [SerializeField] private float normalCutoff = 22000f;
         [SerializeField] private float hitStopCutoff = 800f;
 
         [Header("Music")]
-        [SerializeField] private AudioSource musicSource = null;
-        [SerializeField] private AudioClip[] musicTracks = null;
+        [SerializeField] private AudioSource musicSource;
+        [SerializeField] private AudioClip[] musicTracks;
 
         [Header("Sounds")]
-        [SerializeField] private AudioEmitter emitterPrefab = null;
-        [SerializeField] private SoundEntry[] sounds = null;
+        [SerializeField] private AudioEmitter emitterPrefab;
+        [SerializeField] private SoundEntry[] sounds;
         [SerializeField] private int maxEmitters = 20;
 
         public static AudioManager Instance { get; private set; }

@@ -122,8 +122,8 @@ namespace Combat
                 }
 
                 // This grace period stops the thrown enemy from hitting whatever is next to the
-                // thrower at launch.
-                if (flightTimer >= minFlightTime)
+                // thrower at launch. A move that already hit the boss skips the sweep.
+                if (flightTimer >= minFlightTime && !hasImpacted)
                     CheckHit(previousPosition, oldPos);
 
                 previousPosition = oldPos;

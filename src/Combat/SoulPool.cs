@@ -49,8 +49,6 @@ namespace Combat
         /// </summary>
         public void SpawnAt(Vector3 position)
         {
-            if (player == null) return;
-
             SoulProjectile soul = pool.Get();
             soul.SetPool(pool.Release);
             soul.Launch(position, player);

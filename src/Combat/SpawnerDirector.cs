@@ -166,8 +166,7 @@ namespace Combat
         }
 
         /// <summary>
-        /// The gate stays lowered for the whole run. A cancelled run never calls CloseGate, so its
-        /// gate reference stays counted.
+        /// The gate stays lowered for the whole run, and is let go however the run ends.
         /// </summary>
         private async UniTask RunScenario(SpawnScenario scenario, CancellationToken token, bool useSquads = false, bool autoRelease = true)
         {
@@ -227,6 +226,7 @@ namespace Combat
             catch (OperationCanceledException)
             {
                 Debug.Log($"[SpawnerDirector] Scenario stopped: {scenario.Name}");
+                CloseGate(scenario.gate);
             }
             catch (Exception ex)
             {
@@ -283,7 +283,7 @@ namespace Combat
         }
 
         /// <summary>
-        /// Raises every gate still held, since cancelled scenarios never release their gates.
+        /// Raises every gate still held when the director is destroyed.
         /// </summary>
         private void OnDestroy()
         {

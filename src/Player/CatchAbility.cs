@@ -10,19 +10,17 @@ namespace Player
     /// Hold to catch: TryStart grabs the live enemy under the pointer, switches off its brain and
     /// pulls it to the staff while IsSucking; TryRelease throws it toward the pointer through its
     /// CaughtEnemyProjectile, which hands the enemy back to its brain after landing. Sits on the
-    /// player's root, whose position is the throw origin.
+    /// player's root.
     /// </summary>
     public class CatchAbility : MonoBehaviour
     {
         [SerializeField] private Camera cam;
         [SerializeField] private LayerMask enemyMask = ~0;
         [SerializeField] private float maxRayDistance = 100f;
-        [Tooltip("Farthest horizontal distance from the player at which an enemy can be caught")]
-        [SerializeField] private float catchRange = 15f;
 
         [Header("Pull")]
         [Tooltip("Point the caught enemy is pulled to, the staff's tip")]
-        [SerializeField] private Transform holdPoint = null;
+        [SerializeField] private Transform holdPoint;
         [SerializeField] private float pullSpeed = 15f;
 
         [Header("Throw")]
@@ -49,10 +47,6 @@ namespace Player
             // A disabled brain means the enemy is already controlled elsewhere: marching in a
             // squad or flying after a throw.
             if (brain == null || enemy.IsDead || !brain.enabled) return;
-
-            Vector3 offset = brain.transform.position - transform.position;
-            offset.y = 0f;
-            if (offset.magnitude > catchRange) return;
 
             if (!brain.TryGetComponent(out CaughtEnemyProjectile projectile)) return;
 
@@ -143,8 +137,8 @@ namespace Player
         }
 
         /// <summary>
-        /// From the player toward the pointer's point on the plane at the player's height; outward
-        /// from the player when the pointer gives no point.
+        /// From the held enemy, which is what flies, toward the pointer's point on the plane at the
+        /// player's height; outward from the player when the pointer gives no point.
         /// </summary>
         private Vector3 ThrowDirection(Vector3 enemyPosition)
         {
@@ -158,7 +152,7 @@ namespace Player
                     float t = (origin.y - ray.origin.y) / ray.direction.y;
                     if (t >= 0f)
                     {
-                        Vector3 aim = ray.origin + ray.direction * t - origin;
+                        Vector3 aim = ray.origin + ray.direction * t - enemyPosition;
                         aim.y = 0f;
                         if (aim.sqrMagnitude > 0.0001f)
                             return aim.normalized;

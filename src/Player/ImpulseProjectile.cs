@@ -12,17 +12,14 @@ namespace Player
         [SerializeField] private float speed = 25f;
         [Tooltip("Farthest distance from the target point to the Activable's transform")]
         [SerializeField] private float activationRadius = 1f;
-        [SerializeField] private float maxLifetime = 5f;
 
         private Vector3 target;
         private bool launched;
-        private float lifetime;
 
         public void Initialize(Vector3 target)
         {
             this.target = target;
             launched = true;
-            lifetime = 0f;
 
             Vector3 dir = target - transform.position;
             if (dir.sqrMagnitude > 0.0001f)
@@ -32,14 +29,6 @@ namespace Player
         private void Update()
         {
             if (!launched) return;
-
-            lifetime += Time.deltaTime;
-            if (lifetime >= maxLifetime)
-            {
-                Destroy(gameObject);
-                launched = false;
-                return;
-            }
 
             Vector3 position = transform.position;
             float step = speed * Time.deltaTime;

@@ -15,7 +15,7 @@ namespace Player
         [SerializeField] private float maxDistance = 100f;
 
         [Header("Marker (optional)")]
-        [SerializeField] private GameObject marker = null;
+        [SerializeField] private GameObject marker;
         [SerializeField] private float markerHeight = 2f;
 
         private IEnemy current;

@@ -14,8 +14,8 @@ namespace Systems
         /// </summary>
         public string Name;
 
-        [SerializeField] private Vector3 raisedPosition = default;
-        [SerializeField] private Vector3 loweredPosition = default;
+        [SerializeField] private Vector3 raisedPosition;
+        [SerializeField] private Vector3 loweredPosition;
         [SerializeField] private float moveDuration = 1f;
         [SerializeField] private Ease moveEase = Ease.OutQuad;
 

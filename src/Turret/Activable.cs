@@ -10,7 +10,7 @@ namespace Turret
     public abstract class Activable : MonoBehaviour
     {
         [Tooltip("The player's impulse may not target this object")]
-        [SerializeField] private bool blockRaycastActivation = false;
+        [SerializeField] private bool blockRaycastActivation;
 
         // Stored inverted so a fresh instance can be activated without an initializer.
         private bool activationLocked;

@@ -14,15 +14,15 @@ namespace Selvero.TurretSystem
     {
         [Header("Aim")]
         [Tooltip("Part that turns toward the enemy; this transform when empty")]
-        [SerializeField] private Transform rotor = null;
+        [SerializeField] private Transform rotor;
         [SerializeField] private float turnRate = 10f;
         [Tooltip("Fires only when the dot of the rotor's forward and the direction to the enemy reaches this")]
         [SerializeField] private float fireDot = 0.97f;
 
         [Header("Fire")]
-        [SerializeField] private BossProjectile projectilePrefab = null;
+        [SerializeField] private BossProjectile projectilePrefab;
         [Tooltip("Spawn point of the shots, outside the turret's own colliders; the rotor when empty")]
-        [SerializeField] private Transform muzzle = null;
+        [SerializeField] private Transform muzzle;
         [SerializeField] private float fireInterval = 1f;
         [SerializeField] private int damage = 10;
         [SerializeField] private float knockbackForce = 3f;

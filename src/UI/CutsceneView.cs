@@ -10,9 +10,9 @@ namespace UI
     /// </summary>
     public sealed class CutsceneView : GameScreen
     {
-        [SerializeField] private Canvas canvas = null;
-        [SerializeField] private CanvasGroup canvasGroup = null;
-        [SerializeField] private CanvasGroup[] frames = null;
+        [SerializeField] private Canvas canvas;
+        [SerializeField] private CanvasGroup canvasGroup;
+        [SerializeField] private CanvasGroup[] frames;
         [SerializeField] private float frameDuration = 2f;
         [SerializeField] private float fadeDuration = 0.3f;
         [SerializeField] private Ease fadeEase = Ease.OutQuad;

@@ -77,18 +77,19 @@ namespace UI
 
         public void SetRecoveryProgress(float progress)
         {
-            // Recovery is drawn on icon 0; skipped when that icon is missing or inactive because
-            // max is 0.
-            if (chargeIcons.Length == 0 || chargeIcons[0] == null || !chargeIcons[0].gameObject.activeSelf)
+            // Recovery is drawn on the icon being restored, the first empty one; skipped when that
+            // icon is missing or inactive.
+            int index = previousCurrent;
+            if (index < 0 || index >= chargeIcons.Length || chargeIcons[index] == null || !chargeIcons[index].gameObject.activeSelf)
                 return;
             if (IsShown)
             {
                 // Clamped so progress outside 0..1 cannot overfill the icon.
-                chargeIcons[0].DOFillAmount(Mathf.Clamp01(progress), 0.1f);
+                chargeIcons[index].DOFillAmount(Mathf.Clamp01(progress), 0.1f);
                 return;
             }
 
-            chargeIcons[0].fillAmount = Mathf.Clamp01(progress);
+            chargeIcons[index].fillAmount = Mathf.Clamp01(progress);
         }
 
         public void Show(bool instant = false)

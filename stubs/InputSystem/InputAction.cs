@@ -27,7 +27,6 @@ namespace UnityEngine.InputSystem
     {
         private readonly List<Binding> _bindings = new List<Binding>();
         private Vector2 _value;
-        private bool _valueIsVector;
         private bool _inProgress;
 
         public InputAction(string name = null, InputActionType type = InputActionType.Value,
@@ -83,8 +82,6 @@ namespace UnityEngine.InputSystem
             InputRuntime.Unregister(this);
         }
 
-        public override string ToString() => actionMap != null ? $"{actionMap.name}/{name}" : name;
-
         internal void AddBindingPath(string path) => _bindings.Add(new Binding(path));
 
         internal Binding AddComposite(string composite) => Add(new Binding(composite, composite: true));
@@ -109,7 +106,6 @@ namespace UnityEngine.InputSystem
             // The strongest binding wins, as in Unity's conflict resolution.
             Vector2 value = Vector2.zero;
             float magnitude = 0f;
-            bool isVector = false;
             bool pressEdge = false;
             bool releaseEdge = false;
             bool down = false;
@@ -120,7 +116,6 @@ namespace UnityEngine.InputSystem
                     continue;
                 }
                 Vector2 v = b.Read(out bool vector);
-                isVector |= vector;
                 float m = vector ? v.magnitude : Mathf.Abs(v.x);
                 if (m > magnitude)
                 {
@@ -131,7 +126,6 @@ namespace UnityEngine.InputSystem
                 releaseEdge |= b.WasReleased;
                 down |= m >= 0.5f;
             }
-            _valueIsVector = isVector;
 
             if (type == InputActionType.Button)
             {
@@ -207,7 +201,7 @@ namespace UnityEngine.InputSystem
 
         private void Raise(InputActionPhase callbackPhase)
         {
-            var context = new CallbackContext(this, callbackPhase, _value, _valueIsVector);
+            var context = new CallbackContext(callbackPhase, _value);
             Action<CallbackContext> handler = callbackPhase switch
             {
                 InputActionPhase.Started => started,
@@ -217,42 +211,16 @@ namespace UnityEngine.InputSystem
             handler?.Invoke(context);
         }
 
-        private static TValue Convert<TValue>(Vector2 value, bool isVector) where TValue : struct
-        {
-            if (typeof(TValue) == typeof(Vector2))
-            {
-                return (TValue)(object)value;
-            }
-            if (typeof(TValue) == typeof(float))
-            {
-                if (isVector && value != Vector2.zero)
-                {
-                    throw new InvalidOperationException("Cannot read a Vector2 value as float");
-                }
-                return (TValue)(object)value.x;
-            }
-            if (value == Vector2.zero)
-            {
-                return default;
-            }
-            throw new InvalidOperationException($"Cannot read the value of this action as {typeof(TValue).Name}");
-        }
-
-        /// <summary>What a callback receives: the action, the phase and the value at that moment.</summary>
+        /// <summary>What a callback receives: the phase and the value at that moment.</summary>
         public readonly struct CallbackContext
         {
             private readonly Vector2 _value;
-            private readonly bool _isVector;
 
-            internal CallbackContext(InputAction action, InputActionPhase phase, Vector2 value, bool isVector)
+            internal CallbackContext(InputActionPhase phase, Vector2 value)
             {
-                this.action = action;
                 this.phase = phase;
                 _value = value;
-                _isVector = isVector;
             }
-
-            public InputAction action { get; }
 
             public InputActionPhase phase { get; }
 
@@ -262,9 +230,8 @@ namespace UnityEngine.InputSystem
 
             public bool canceled => phase == InputActionPhase.Canceled;
 
-            public TValue ReadValue<TValue>() where TValue : struct => Convert<TValue>(_value, _isVector);
-
-            public override string ToString() => $"{action} {phase} {_value}";
+            /// <summary>The value as a Vector2, the only type the game reads.</summary>
+            public TValue ReadValue<TValue>() where TValue : struct => (TValue)(object)_value;
         }
 
         /// <summary>A binding: one control, or a composite whose parts are controls.</summary>
@@ -278,16 +245,7 @@ namespace UnityEngine.InputSystem
             public Binding(string path, bool composite = false)
             {
                 _composite = composite;
-                if (composite)
-                {
-                    string kind = path.Split('(')[0].Trim();
-                    if (!kind.Equals("2DVector", StringComparison.OrdinalIgnoreCase)
-                        && !kind.Equals("Dpad", StringComparison.OrdinalIgnoreCase))
-                    {
-                        throw new ArgumentException($"Composite '{path}' is not supported by this stand-in (2DVector only)");
-                    }
-                }
-                else
+                if (!composite)
                 {
                     _control = InputRuntime.Resolve(path);
                 }

@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.InputSystem.InputActionMap and the setup calls a generated actions wrapper makes.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.InputSystem
@@ -19,9 +18,6 @@ namespace UnityEngine.InputSystem
         /// <summary>True while any of its actions is enabled, as in Unity.</summary>
         public bool enabled => _actions.Exists(a => a.enabled);
 
-        public InputAction FindAction(string actionNameOrId) =>
-            _actions.Find(a => string.Equals(a.name, actionNameOrId, StringComparison.OrdinalIgnoreCase));
-
         public void Enable()
         {
             foreach (InputAction action in _actions)
@@ -40,10 +36,6 @@ namespace UnityEngine.InputSystem
 
         internal void Add(InputAction action)
         {
-            if (action.actionMap != null)
-            {
-                throw new InvalidOperationException($"Action '{action.name}' already belongs to map '{action.actionMap.name}'");
-            }
             action.actionMap = this;
             _actions.Add(action);
         }
@@ -55,10 +47,6 @@ namespace UnityEngine.InputSystem
         public static InputAction AddAction(this InputActionMap map, string name,
             InputActionType type = default, string binding = null)
         {
-            if (map.FindAction(name) != null)
-            {
-                throw new InvalidOperationException($"Map '{map.name}' already has an action '{name}'");
-            }
             var action = new InputAction(name, type, binding);
             map.Add(action);
             return action;

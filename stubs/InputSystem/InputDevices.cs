@@ -9,7 +9,6 @@ namespace UnityEngine.InputSystem
     public enum Key
     {
         Space,
-        Enter,
         Escape,
         A,
         D,
@@ -38,8 +37,6 @@ namespace UnityEngine.InputSystem
             _controls[control.name] = control;
             return control;
         }
-
-        internal void Alias(string name, InputControl control) => _controls[name] = control;
 
         /// <summary>The control named by the part of a binding path after the device, e.g. "w".</summary>
         internal InputControl FindControl(string controlName)
@@ -79,7 +76,6 @@ namespace UnityEngine.InputSystem
                 string controlName = key.ToString().ToLowerInvariant();
                 _keys[key] = Add(new KeyControl(this, controlName));
             }
-            Alias("return", _keys[Key.Enter]);
         }
 
         public static Keyboard current
@@ -136,7 +132,6 @@ namespace UnityEngine.InputSystem
         {
             leftButton = Add(new ButtonControl(this, "leftButton"));
             rightButton = Add(new ButtonControl(this, "rightButton"));
-            Alias("press", leftButton);
         }
 
         public static new Mouse current

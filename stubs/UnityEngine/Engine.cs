@@ -7,7 +7,7 @@ namespace UnityEngine
     /// Runs frames the way Unity's player loop does. One Step is one frame:
     /// FrameStarting (input devices latch their state), fixed steps (FixedUpdate of behaviours, then
     /// FixedStepped: physics, fixed tweens), Update of behaviours and coroutines, Updated (UniTask,
-    /// tweens, animators, agents), LateUpdate, LateUpdated, then deferred destroys.
+    /// tweens, animators, agents), LateUpdate, then deferred destroys.
     /// </summary>
     public static partial class Engine
     {
@@ -20,16 +20,12 @@ namespace UnityEngine
         /// <summary>After the behaviours' Update and the coroutines; UniTask, DOTween, Animator, NavMeshAgent.</summary>
         public static event Action Updated;
 
-        /// <summary>After the behaviours' LateUpdate.</summary>
-        public static event Action LateUpdated;
-
         /// <summary>Raised by Reset so every stand-in drops its static state (tests, a fresh start).</summary>
         public static event Action Resetting;
 
         internal static void RaiseFrameStarting() => Raise(FrameStarting);
         internal static void RaiseFixedStepped() => Raise(FixedStepped);
         internal static void RaiseUpdated() => Raise(Updated);
-        internal static void RaiseLateUpdated() => Raise(LateUpdated);
         internal static void RaiseResetting() => Raise(Resetting);
 
         // Each subscriber is called on its own, so one stand-in's exception is logged and does not skip the others.

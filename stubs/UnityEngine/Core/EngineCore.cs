@@ -79,7 +79,6 @@ namespace UnityEngine
             Invokes.Tick();
             RaiseUpdated();
             Dispatch(2);
-            RaiseLateUpdated();
             ProcessDestroys();
         }
 

@@ -53,9 +53,13 @@ namespace EnemyIsYou.GameStates.States
                     // cancelled every later run stops at once.
                     await scenario.ExecuteAsync(cts.Token);
 
-                    // The next level is recorded once this one completes, so Continue opens it.
-                    SaveDataProvider.Instance.CurrentSave.ReachedLevel = i + 1;
-                    SaveDataProvider.Instance.Save();
+                    // The next level is recorded once this one completes, so Continue opens it;
+                    // after the last one the save keeps it, so a won game starts it again.
+                    if (i + 1 < maxLevels)
+                    {
+                        SaveDataProvider.Instance.CurrentSave.ReachedLevel = i + 1;
+                        SaveDataProvider.Instance.Save();
+                    }
                 }
                 catch (OperationCanceledException)
                 {
