@@ -16,8 +16,6 @@ namespace Tests
 {
     public class CombatTests : GameFixture
     {
-        private static IEnumerable<EnemyHealth> Living => All<EnemyHealth>().Where(e => e.CurrentHealth > 0);
-
         /// <summary>Level 2 just after its first dialogue: the player moves, dashes and attacks.</summary>
         private void Level2Play()
         {

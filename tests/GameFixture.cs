@@ -167,13 +167,15 @@ namespace Tests
             }
             bool Killed()
             {
-                if (All<EnemyIsYou.Enemy.EnemyHealth>().Any(e => e.CurrentHealth > 0)) Run("ui KillAllEnemies");
+                if (Living.Any()) Run("ui KillAllEnemies");
                 return false;
             }
             Assert.True(WaitUntil(() => DialogueLine()?.Contains(text) == true || Killed(), seconds), Screen());
         }
 
         protected static PlayerFeature Player => PlayerFeature.Instance;
+
+        protected static IEnumerable<EnemyIsYou.Enemy.EnemyHealth> Living => All<EnemyIsYou.Enemy.EnemyHealth>().Where(e => e.CurrentHealth > 0);
 
         protected static Vector3 PointAt(string name) => SpawnPointController.Instance.GetPoint(name).transform.position;
 
@@ -233,8 +235,7 @@ namespace Tests
         /// <summary>Catches the nearest living enemy with the right button and throws it at the boss; false when none was caught.</summary>
         protected bool ThrowEnemyAt(Boss.BossBrain boss)
         {
-            var enemy = All<EnemyIsYou.Enemy.EnemyHealth>().Where(e => e.CurrentHealth > 0)
-                .OrderBy(e => Vector3.Distance(e.transform.position, Player.transform.position)).FirstOrDefault();
+            var enemy = Living.OrderBy(e => Vector3.Distance(e.transform.position, Player.transform.position)).FirstOrDefault();
             if (enemy == null || Vector3.Distance(enemy.transform.position, Player.transform.position) > 12f) return false;
             Aim(enemy.transform.position);
             Run("hold right", "wait 0.4");

@@ -13,8 +13,6 @@ namespace Tests
 {
     public class LevelTests : GameFixture
     {
-        private static int Alive => All<EnemyHealth>().Count(e => e.CurrentHealth > 0);
-
         private static bool Playing(string trapScenario) => Find<TrapScenario>(trapScenario).IsPlaying;
 
         [Fact]
@@ -27,7 +25,7 @@ namespace Tests
 
             // The first wave marches to its rally point and is held there through the dialogue.
             DialogueUntil("They stopped");
-            Assert.Equal(4, Alive);
+            Assert.Equal(4, Living.Count());
             Assert.Contains("camera: first_level_gp_cam", Screen());
             Vector3 held = All<EnemyHealth>().First().transform.position;
             Run("wait 1");
@@ -110,7 +108,7 @@ namespace Tests
 
             Run("wait 4");
             Assert.Contains("BOSS_TURRETS raised", Screen());
-            Assert.True(Alive > 0);
+            Assert.True(Living.Any());
             KillBossByThrows();
             int spawned = All<EnemyHealth>().Count();
             Run("wait 1");
