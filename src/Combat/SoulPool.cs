@@ -45,7 +45,7 @@ namespace Combat
 
         /// <summary>
         /// Launches a pooled soul from the position at the player; the soul returns itself to the
-        /// pool on arrival. Without a player nothing is spawned, since the soul could never arrive.
+        /// pool on arrival.
         /// </summary>
         public void SpawnAt(Vector3 position)
         {
