@@ -16,6 +16,7 @@ namespace EnemyIsYou.GameStates.States
     public class GameplayState : IGameState
     {
         private readonly CancellationTokenSource cts;
+        private CancellationTokenSource runCts;
 
         public GameplayState(CancellationTokenSource cts)
         {
@@ -31,10 +32,12 @@ namespace EnemyIsYou.GameStates.States
             LoadingScreen.Instance.SetFakeProgress(1.0f);
             UIManager.Instance.Show(GameScreenType.GameplayHUD, true);
             PlayerFeature.Instance.PlayerDied += OnPlayerDied;
-            Run().Forget();
+            // Each run gets its own token linked to the shared one, so a death stops only this run.
+            runCts = CancellationTokenSource.CreateLinkedTokenSource(cts.Token);
+            Run(runCts.Token).Forget();
         }
 
-        private async UniTask Run()
+        private async UniTask Run(CancellationToken token)
         {
             // ReachedLevel is used as a zero-based index; a value at or past the scenario count
             // runs no scenario at all.
@@ -49,9 +52,7 @@ namespace EnemyIsYou.GameStates.States
 
                 try
                 {
-                    // All scenarios share the token passed in at construction, so once it is
-                    // cancelled every later run stops at once.
-                    await scenario.ExecuteAsync(cts.Token);
+                    await scenario.ExecuteAsync(token);
 
                     // The next level is recorded once this one completes, so Continue opens it;
                     // after the last one the save keeps it, so a won game starts it again.
@@ -78,7 +79,7 @@ namespace EnemyIsYou.GameStates.States
         {
             // Cancel before the state change so the running scenario stops before Lose state
             // starts its own cleanup.
-            cts.Cancel();
+            runCts.Cancel();
             GameBootstrap.Instance.StateMachine.ChangeState(GameStateType.Lose);
         }
         
