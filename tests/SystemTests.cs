@@ -107,6 +107,13 @@ namespace Tests
             Run("wait 1.5");
             Assert.Contains("slider HealthBar = 0.8", Screen());
 
+            // Expanded again while the fade-out of a Hide still runs, the bar stays visible.
+            var hud = UIManager.Instance.GetScreen<CharacterHUD>(GameScreenType.GameplayHUD);
+            hud.HideHealthBar();
+            hud.ShowHealthBarWithExpand(0.8f);
+            Run("wait 1");
+            Assert.Contains("slider HealthBar = 0.8", Screen());
+
             // Two charges: after a dash the ready one stays full and the spent one refills.
             Assert.True(Find<Image>("DashCharge2").gameObject.activeSelf);
             Assert.DoesNotContain("fill DashCharge", Screen());

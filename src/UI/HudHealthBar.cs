@@ -46,9 +46,10 @@ namespace UI
         public void ShowWithExpand(float targetNormalized)
         {
             IsShown = true;
-            // Only the scale tween is killed; a fade-out still running from Hide keeps going and
-            // can override the alpha set below.
+            // A fade-out still running from Hide is killed too, so it cannot override the alpha
+            // set below.
             scaleTween?.Kill();
+            fadeTween?.Kill();
             slider.value = Mathf.Clamp01(targetNormalized);
 
             // Collapses to zero width, then OutBack with overshoot 1.5 grows it past full width
