@@ -46,6 +46,14 @@ namespace Tests
             Run("ui Settings", "slider Music 0.1", "ui Close");
             Assert.Equal(-20f, MixerDb(AudioManager.MusicVolumeParam), 2);
 
+            // Hidden with the settings open and shown again, the menu has its buttons back.
+            var main = UI.UIManager.Instance.GetScreen<UI.MainScreen>(UI.GameScreenType.MainMenu);
+            Run("ui Settings");
+            main.Hide();
+            main.Show();
+            Run("wait 0.5");
+            Assert.Contains("button Start", Screen());
+
             Restart();
             Assert.Equal(-20f, MixerDb(AudioManager.MusicVolumeParam), 2);
             Run("ui Settings");

@@ -62,6 +62,7 @@ namespace UI
             musicSlider.onValueChanged.RemoveListener(OnMusicChanged);
             soundsSlider.onValueChanged.RemoveListener(OnSoundsChanged);
             settingsPanel.SetActive(false);
+            mainPanel.SetActive(true);
 
             // The canvas is disabled only after the fade finishes, so it stays visible during the
             // fade-out.
