@@ -87,6 +87,16 @@ namespace Tests
             Run("ui Close");
             Assert.Equal(2, Engine.Components<AudioEmitter>(true).Count());
 
+            // An emitter stopped by hand and played again is not cut off by the old play's timer.
+            Run("wait 0.5");
+            AudioManager.Instance.PlaySound(SoundType.UIClick);
+            var emitter = All<AudioEmitter>().Single(e => e.IsPlaying);
+            Run("wait 0.1");
+            emitter.Stop();
+            AudioManager.Instance.PlaySound(SoundType.UIClick);
+            Run("wait 0.1");
+            Assert.True(emitter.IsPlaying);
+
             ResetAll();
             Start(SceneBuilder.Sandbox);
             Run("wait 1.2", "tap k");

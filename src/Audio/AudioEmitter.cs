@@ -15,6 +15,7 @@ namespace Audio
         private Action<AudioEmitter> onRelease;
         private AudioConfig config;
         private bool isReleased;
+        private int playCount;
         
         public bool IsPlaying { get; private set; }
         public float CurrentVolume => source.volume;
@@ -46,7 +47,7 @@ namespace Audio
             IsPlaying = true;
             source.Play();
             
-            WaitForEnd().Forget();
+            WaitForEnd(++playCount).Forget();
         }
 
         public void Stop()
@@ -60,14 +61,15 @@ namespace Audio
             Release();
         }
 
-        private async UniTaskVoid WaitForEnd()
+        private async UniTaskVoid WaitForEnd(int play)
         {
             // Real time is used so the wait matches clip length even with time scale changed, such
-            // as during hit stop.
-            await UniTask.Delay(TimeSpan.FromSeconds(source.clip.length), DelayType.Realtime, PlayerLoopTiming.Update, default, cancelImmediately: true);
+            // as during hit stop; the pitch scales how long the clip plays.
+            await UniTask.Delay(TimeSpan.FromSeconds(source.clip.length / source.pitch), DelayType.Realtime, PlayerLoopTiming.Update, default, cancelImmediately: true);
             
-            // A manual stop clears IsPlaying first, so the timer ending afterwards does nothing.
-            if (IsPlaying)
+            // A manual stop clears IsPlaying first, and a later play counts up, so the timer of a
+            // stopped play does nothing.
+            if (IsPlaying && play == playCount)
                 Stop();
         }
         
