@@ -154,16 +154,15 @@ namespace UI
                     speed * Time.deltaTime
                 );
 
-                // Enables only the current cell when the index changes; a large frame step can
-                // skip intermediate cells.
+                // Enables every cell up to the current one, so a large frame step skips none.
                 int currentCellIndex = Mathf.FloorToInt(
                     Mathf.Clamp01(smoothProgress) * (cells.Length - 1)
                 );
 
-                if (currentCellIndex != lastCellIndex)
+                while (lastCellIndex < currentCellIndex)
                 {
-                    cells[currentCellIndex].enabled = true;
-                    lastCellIndex = currentCellIndex;
+                    lastCellIndex++;
+                    cells[lastCellIndex].enabled = true;
                 }
 
                 yield return null;
