@@ -21,7 +21,8 @@ public class ImpactEffect : MonoBehaviour
         // Orient the effect to the surface normal
         transform.SetPositionAndRotation(position, Quaternion.LookRotation(normal == Vector3.zero ? Vector3.up : normal));
 
-        particles.Play();
+        if (particles != null)
+            particles.Play();
         AudioManager.Instance.PlaySound(soundType, position);
 
         // Schedule return to pool after particles finish

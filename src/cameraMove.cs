@@ -10,10 +10,9 @@ public class cameraMove : MonoBehaviour
 
     void Update()
     {
-        // Angles accumulate without limit or clamping, so pitch can pass straight up or down and
-        // flip the view.
+        // Pitch stops at straight up or down, so the view never flips.
         X += Input.GetAxis("Mouse X") * rSpeed;
-        Y += Input.GetAxis("Mouse Y") * rSpeed;
+        Y = Mathf.Clamp(Y + Input.GetAxis("Mouse Y") * rSpeed, -90f, 90f);
 
         transform.localRotation = Quaternion.AngleAxis(X, Vector3.up);
         // Yaw is applied about world up first, then pitch about the yawed left axis, which keeps

@@ -41,10 +41,11 @@ namespace CameraManagement
             DontDestroyOnLoad(gameObject);
 
             // The scene search replaces the serialized array and includes inactive objects. With
-            // no sort order, the first camera picked below is whichever the search returns first.
+            // no sort order, the first camera picked below is the first valid one it returns.
             _entries = FindObjectsByType<CameraEntry>(FindObjectsInactive.Include, FindObjectsSortMode.None);
 
             _cameraMap = new Dictionary<string, CameraEntry>(_entries.Length);
+            string firstId = null;
 
             foreach (CameraEntry entry in _entries)
             {
@@ -55,10 +56,12 @@ namespace CameraManagement
                 // the map.
                 if (!_cameraMap.TryAdd(entry.Id, entry))
                     Debug.LogWarning($"CameraManager: duplicate camera id '{entry.Id}'");
+                else if (firstId == null)
+                    firstId = entry.Id;
             }
 
-            if (_entries.Length > 0)
-                SwitchTo(_entries[0].Id);
+            if (firstId != null)
+                SwitchTo(firstId);
         }
 
         public void SwitchTo(string id)

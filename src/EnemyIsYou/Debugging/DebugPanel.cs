@@ -98,9 +98,10 @@ namespace EnemyIsYou.Debugging
 
         public static void SetPlayerTargets()
         {
-            var player = PlayerFeature.Instance.Brain.transform;
-            // Skips retargeting when the player's brain transform is missing.
-            if (player == null) return;
+            var brain = PlayerFeature.Instance.Brain;
+            // Skips retargeting when the player's brain is missing or destroyed.
+            if (brain == null) return;
+            var player = brain.transform;
 
             var enemies = Object
                 .FindObjectsByType<MonoBehaviour>(FindObjectsSortMode.None)

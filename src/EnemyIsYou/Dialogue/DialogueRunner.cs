@@ -38,6 +38,8 @@ namespace EnemyIsYou.Dialogue
                 throw new InvalidOperationException(
                     "DialogueBox.Instance == null. Убедитесь, что префаб DialogueBox есть на сцене.");
 
+            // An already cancelled token starts nothing.
+            ct.ThrowIfCancellationRequested();
             _isAnyRunning = true;
             _currentGraph = graph;
 
