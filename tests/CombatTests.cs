@@ -171,6 +171,25 @@ namespace Tests
             KillUntil("One more dash");
             Run("wait 1");
             Assert.Contains("lvl2_exit_gate raised", Screen());
+
+            // A wave started again while it runs lets the gate go when the second run ends.
+            var director = Combat.SpawnerDirector.Instance;
+            director.StartScenario("lvl2_w2");
+            director.StartScenario("lvl2_w2");
+            Run("wait 1");
+            Assert.Contains("lvl2_exit_gate lowered", Screen());
+            Run("wait 3");
+            Assert.Contains("lvl2_exit_gate raised", Screen());
+
+            // A loop with no delays spawns one pass a frame; the timer only ends a run that never yields.
+            foreach (var step in director.GetScenario("lvl3_infinite_waves").steps)
+                step.delayBefore = step.delayAfter = 0f;
+            int living = Living.Count();
+            _ = director.RunScenarioAsync("lvl3_infinite_waves", new System.Threading.CancellationTokenSource(2000).Token);
+            Assert.Equal(living + 4, Living.Count());
+            Run("wait 0.05");
+            Assert.Equal(living + 16, Living.Count());
+            director.StopScenario();
         }
 
         [Fact]

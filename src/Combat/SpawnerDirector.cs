@@ -200,7 +200,8 @@ namespace Combat
                             if (useSquads)
                             {
                                 // Thrown only after enemies have spawned. The general catch closes
-                                // the gate and the completion event does not fire.
+                                // the gate and resolves the release signal; the completion event
+                                // does not fire.
                                 if (step.rallyPoint == null)
                                     throw new InvalidOperationException(
                                         $"[SpawnerDirector] Step in '{scenario.Name}' has no rallyPoint");
@@ -217,6 +218,11 @@ namespace Combat
                                 await UniTask.Delay(TimeSpan.FromSeconds(step.delayAfter), cancellationToken: token);
                         }
                     }
+
+                    // A loop waits a frame after each pass, so steps without delays do not spawn
+                    // without end in one frame.
+                    if (scenario.loop)
+                        await UniTask.Yield(token);
                 } while (scenario.loop && !token.IsCancellationRequested);
 
                 Debug.Log($"[SpawnerDirector] Scenario completed: {scenario.Name}");
@@ -232,6 +238,7 @@ namespace Combat
             {
                 Debug.LogException(ex);
                 CloseGate(scenario.gate);
+                releaseSignal?.TrySetResult();
             }
         }
 
