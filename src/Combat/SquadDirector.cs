@@ -192,8 +192,8 @@ namespace Combat
                 {
                     if (!m.unit.HasReachedDestination)
                     {
-                        // After the timeout a stuck unit counts as arrived for this frame and is
-                        // pushed straight toward its spot.
+                        // After the timeout a stuck unit leaves the NavMesh and is pushed
+                        // straight toward its spot until it is within the arrival radius.
                         if (elapsed > MarchTimeout)
                         {
                             m.unit.SwitchFromNavMesh();
@@ -203,6 +203,7 @@ namespace Combat
                             target.y = m.unit.transform.position.y;
                             m.unit.MoveTowards(target, marchSpeed);
                             m.unit.Tick(dt);
+                            allArrived = false;
                         }
                         else
                         {
@@ -235,8 +236,8 @@ namespace Combat
                 var m = group.members[i];
                 m.unit.Stop();
                 (m.brain as MonoBehaviour)!.enabled = true;
-                // The target is applied even if the unit died while marching, unlike StopAll.
-                m.brain.SetPlayerTarget(group.playerTarget);
+                // Dead units get no target, as in StopAll.
+                m.brain.SetPlayerTarget(m.brain.IsDead ? null : group.playerTarget);
             }
         }
     }
