@@ -13,7 +13,8 @@ public class FormationTestRunner : MonoBehaviour
     private async UniTaskVoid Start()
     {
         // Ждём пока всё загрузится
-        await UniTask.Delay(System.TimeSpan.FromSeconds(1f), DelayType.Realtime);
+        await UniTask.Delay(System.TimeSpan.FromSeconds(1f), DelayType.Realtime,
+            cancellationToken: destroyCancellationToken);
 
         cts = new CancellationTokenSource();
         var token = cts.Token;
