@@ -63,8 +63,13 @@ namespace Movement
         {
             get
             {
-                // Both the Rigidbody and NavMesh modes report rb velocity; only CC mode uses
-                // cc.velocity.
+                // The Rigidbody is kinematic in NavMesh mode, so the agent's velocity is reported
+                // there; Rigidbody mode reports rb velocity and CC mode cc.velocity.
+                if (bodyMode == BodyMode.NavMesh)
+                {
+                    return NavMeshVelocity;
+                }
+
                 if (bodyMode != BodyMode.CharacterController)
                 {
                     return rb.linearVelocity;
@@ -85,7 +90,16 @@ namespace Movement
             {
                 visual.localRotation = Quaternion.identity;
             }
-            cc.enabled = true;
+            if (bodyMode == BodyMode.NavMesh)
+            {
+                // The agent drives the transform in NavMesh mode, so it is warped there and the
+                // controller stays off.
+                navMeshAgent.Warp(position);
+            }
+            else
+            {
+                cc.enabled = true;
+            }
         }
 
         // ── Lifecycle ─────────────────────────────────────────────────────────
@@ -327,7 +341,7 @@ namespace Movement
             // Rotations are snapped upright because the tumble may have tilted the body and its
             // visual.
             transform.rotation = Quaternion.identity;
-            visual.rotation    = Quaternion.identity;
+            if (visual != null) visual.rotation = Quaternion.identity;
 
             cc.enabled = true;
         }
@@ -397,8 +411,7 @@ namespace Movement
 
             if (bodyMode == BodyMode.Rigidbody)
             {
-                // This field takes the Y angular velocity times dt, not a linear speed.
-                verticalVelocity = rb.angularVelocity.y * dt;
+                verticalVelocity = rb.linearVelocity.y;
                 
                 // While the force switch is pending, the stun timer is frozen.
                 if (isForceSwitched) return;
