@@ -79,7 +79,10 @@ namespace Traps
             var entry = _entries[index];
             for (int i = 0; i < entry.Activables.Length; i++)
             {
-                entry.Activables[i].Activate();
+                if (entry.Activables[i] != null)
+                {
+                    entry.Activables[i].Activate();
+                }
             }
         }
 
@@ -94,7 +97,7 @@ namespace Traps
 
                 for (int i = 0; i < entry.Activables.Length; i++)
                 {
-                    // Empty slots are skipped here but not in ActivateEntry.
+                    // Empty slots are skipped, as in ActivateEntry.
                     if (entry.Activables[i] != null)
                     {
                         entry.Activables[i].Deactivate();
