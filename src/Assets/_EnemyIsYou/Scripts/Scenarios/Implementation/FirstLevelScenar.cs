@@ -146,7 +146,7 @@ namespace Assets._EnemyIsYou.Scripts.Scenarios.Implementation
             LevelConfigProvider.Instance.CanSpendHP = true;
 
 
-            await AwaitWave();
+            await AwaitWave(token);
 
             intro_gate.Raise();
 
@@ -154,7 +154,7 @@ namespace Assets._EnemyIsYou.Scripts.Scenarios.Implementation
 
             SpawnerDirector.Instance.StartScenario("lvl1_w2");
 
-            await AwaitWave();
+            await AwaitWave(token);
 
             // dialogue
 
@@ -183,7 +183,7 @@ namespace Assets._EnemyIsYou.Scripts.Scenarios.Implementation
 
             SpawnerDirector.Instance.StartScenario(nameof(WaveNames.lvl1_w3));
 
-            await AwaitWave();
+            await AwaitWave(token);
 
             /// dialogue
 
@@ -220,7 +220,7 @@ namespace Assets._EnemyIsYou.Scripts.Scenarios.Implementation
 
             HitStopSystem.Instance.ResumeTime();
 
-            await AwaitWave();
+            await AwaitWave(token);
 
             DebugPanel.IsInvincible = true;
 
@@ -231,6 +231,8 @@ namespace Assets._EnemyIsYou.Scripts.Scenarios.Implementation
             // dialogue
 
             await dialogueRunner.PlayAsync(DialogueGraphs[7], token);
+
+            DebugPanel.IsInvincible = false;
 
             _ = LevelGateManager.Instance.TryGetGate("lvl2_in_gate", out var m_gate);
 
@@ -279,10 +281,10 @@ namespace Assets._EnemyIsYou.Scripts.Scenarios.Implementation
             out_gate.Raise();
         }
         /// <summary>
-        /// Polls without a cancellation token, so cancelling the scenario does not end this wait.
+        /// Polls until the tracked waves are complete; cancelling the scenario ends the wait.
         /// </summary>
-        private async static UniTask AwaitWave() =>
-            await UniTask.WaitUntil(() => LevelProgressTracker.Instance.IsComplete);
+        private async static UniTask AwaitWave(CancellationToken token) =>
+            await UniTask.WaitUntil(() => LevelProgressTracker.Instance.IsComplete, cancellationToken: token);
 
 
 

@@ -110,7 +110,7 @@ namespace Assets._EnemyIsYou.Scripts.Scenarios.Implementation
 
             handle.Release();
 
-            await AwaitWave();
+            await AwaitWave(token);
 
             DebugPanel.IsInvincible = true;
 
@@ -132,7 +132,7 @@ namespace Assets._EnemyIsYou.Scripts.Scenarios.Implementation
 
             SpawnerDirector.Instance.StartScenario(nameof(WaveNames.lvl2_w2));
 
-            await AwaitWave();
+            await AwaitWave(token);
 
             DebugPanel.IsInvincible = true;
 
@@ -155,7 +155,7 @@ namespace Assets._EnemyIsYou.Scripts.Scenarios.Implementation
 
             SpawnerDirector.Instance.StartScenario(nameof(WaveNames.lvl2_w3));
 
-            await AwaitWave();
+            await AwaitWave(token);
 
             DebugPanel.IsInvincible = true;
 
@@ -200,7 +200,7 @@ namespace Assets._EnemyIsYou.Scripts.Scenarios.Implementation
             TrapScenarioManager.Instance.Stop("lvl2_tps_main");
         }
 
-        private async static UniTask AwaitWave() =>
-            await UniTask.WaitUntil(() => LevelProgressTracker.Instance.IsComplete);
+        private async static UniTask AwaitWave(CancellationToken token) =>
+            await UniTask.WaitUntil(() => LevelProgressTracker.Instance.IsComplete, cancellationToken: token);
     }
 }

@@ -153,9 +153,8 @@ namespace Assets._EnemyIsYou.Scripts.Scenarios.Implementation
                 // nothing is held for a release.
                 SpawnerDirector.Instance.StartScenario("lvl3_infinite_waves", useSquads: false, autoRelease: true);
 
-                // This wait takes no cancellation token, so cancelling the scenario does not end
-                // it while the boss is alive.
-                await UniTask.WaitUntil(() => BossBrain.Instance.IsDead);
+                // The fight lasts until the boss dies or the scenario is cancelled.
+                await UniTask.WaitUntil(() => BossBrain.Instance.IsDead, cancellationToken: token);
 
                 // Traps and spawning are stopped before the ending dialogue so nothing hurts the
                 // player during it.
