@@ -60,6 +60,20 @@ namespace Tests
             DialogueUntil("A second hall", 20f);
             Assert.True(Vector3.Distance(PointAt("level2_player_spawn"), Player.transform.position) < 1.5f);
             Assert.Equal(1, SaveDataProvider.Instance.CurrentSave.ReachedLevel);
+
+            // A new game that dies during the first wave: the wave's last kills start nothing more.
+            Run("ui DeleteSave");
+            Assert.True(WaitUntil(() => State == GameStateType.MainMenu && Screen().Contains("Continue (disabled)"), 8f), Screen());
+            Run("wait 0.5", "ui Start", "wait 0.5");
+            DialogueUntil("Where am I");
+            SkipDialogue();
+            SkipUntil("They stopped");
+            SkipUntil("Turrets!", 8f);
+            SkipUntil("Lure them", 8f);
+            Run("wait 0.5", "tap f12", "ui KillPlayer", "ui KillAllEnemies", "wait 3");
+            Assert.Equal(GameStateType.Lose, State);
+            Assert.Empty(Living);
+            Assert.Contains("lvl1_in_gate lowered", Screen());
         }
 
         [Fact]

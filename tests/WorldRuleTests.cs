@@ -81,6 +81,16 @@ namespace Tests
             Run("wait 2");
             Assert.True(scenario.IsPlaying);
             Assert.Equal(3, a.On);
+
+            // An empty slot in an entry is skipped; the rest of the entry still fires.
+            Wire.Fill(scenario, "_fake", false, "_entries", new[]
+            {
+                new TrapScenarioEntry { Time = 0.1f, Activables = new Activable[] { null, b } },
+            });
+            scenario.Play();
+            Run("wait 0.2");
+            Assert.Equal(3, b.On);
+            Assert.False(scenario.IsPlaying);
         }
 
         [Fact]
@@ -249,12 +259,22 @@ namespace Tests
             Assert.True(Player.transform.position.x > from.x + 0.5f);
 
             movement.SetLaunchVelocity(Vector3.up * 2f);
+            Run("wait 0.1");
+            Assert.InRange(movement.VerticalVelocity, 0.5f, 2f);
             Run("wait 2");
             Assert.True(movement.IsStunned);
             movement.RestoreControl();
             Assert.False(movement.IsStunned);
             Run("press d", "wait 0.5", "release d");
             Assert.True(Player.transform.position.x > from.x + 2f);
+
+            // The visual is optional: a stun without one still ends with the controller back on.
+            Wire.Fill(movement, "visual", null);
+            Player.Push(new Vector3(6f, 0f, 0f), ForceMode.VelocityChange, 0.3f);
+            Assert.True(WaitUntil(() => !movement.IsStunned, 3f));
+            Vector3 landed = Player.transform.position;
+            Run("press a", "wait 0.5", "release a");
+            Assert.True(Player.transform.position.x < landed.x - 1f);
         }
     }
 }
