@@ -132,6 +132,35 @@ namespace Tests
             Assert.Equal(BossPhase.Phase3, boss.CurrentPhase);
             Run("wait 0.5");
             Assert.Contains("slider BossHealthBar = 0.33", Screen());
+
+            // A fresh fight: near the player the boss leaps in an arc. A phase change in mid-air
+            // cuts the leap and the boss leaps again at once; the cut leap's end leaves the new one
+            // marked running, so the boss's death stops it where it is.
+            PlayLevel3ToStaff();
+            SkipDialogue();
+            boss = BossBrain.Instance;
+            void Hit(int damage) => boss.TakeDamage(new HitData(damage, Vector3.forward, boss.transform.position));
+            WalkTo(boss.transform.position);
+            Assert.True(WaitUntil(() => boss.transform.position.y > 1f, 10f, 1f / 60f), Screen());
+            Hit(2);
+            Run("wait 0.05");
+            Hit(10);
+            Vector3 died = boss.transform.position;
+            Run("wait 1");
+            Assert.Equal(died, boss.transform.position);
+
+            // Another: a phase change cuts an attack and the next starts in the next frame; the cut
+            // attack's end leaves the new one cancellable, so no shot follows the boss's death.
+            PlayLevel3ToStaff();
+            SkipDialogue();
+            boss = BossBrain.Instance;
+            List<Component> Shots() => All<BossProjectile>().Cast<Component>().Concat(All<BossArcProjectile>()).ToList();
+            Assert.True(WaitUntil(Fired, 10f, 1f / 60f));
+            Hit(2);
+            Run("wait 0.02");
+            Hit(10);
+            var shots = Shots();
+            Assert.False(WaitUntil(() => Shots().Except(shots).Any(), 4f, 1f / 60f));
         }
 
         /// <summary>Walks to the distance from the boss, unless 0, then catches and throws an enemy at it.</summary>

@@ -186,8 +186,9 @@ namespace Boss
                 // Fixed 3-unit peak, independent of jumpSpeed and distance.
                 pos.y += 3f * Mathf.Sin(t * Mathf.PI);
                 selfTransform.position = pos;
-                // Landing early on ground contact still snaps to landPos below.
-                if (t >= 1f || movement.IsGrounded) break;
+                // Landing early on ground contact on the way down still snaps to landPos below;
+                // the ground left at take-off does not count.
+                if (t >= 1f || (t > 0.5f && movement.IsGrounded)) break;
                 await UniTask.Yield(cancellationToken: ct);
                 elapsed += Time.deltaTime;
             }

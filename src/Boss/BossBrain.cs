@@ -371,9 +371,13 @@ namespace Boss
             catch (System.OperationCanceledException) { }
 
             // Does not set nextAttackTime, so a ranged attack can follow immediately if that time
-            // has already passed.
-            isJumping = false;
-            isAttacking = false;
+            // has already passed. Only a jump that still owns attackCts clears the flags: a
+            // cancelled one was cleared by CancelAttack, and a newer attack may own them by now.
+            if (attackCts != null && attackCts.Token == ct)
+            {
+                isJumping = false;
+                isAttacking = false;
+            }
         }
 
         // Phase movement
@@ -541,7 +545,7 @@ namespace Boss
             }
             catch (System.OperationCanceledException) { }
 
-            FinishAttack();
+            FinishAttack(ct);
         }
 
         private async UniTaskVoid RunPhase1Auto(Vector3 targetDir)
@@ -561,7 +565,7 @@ namespace Boss
             }
             catch (System.OperationCanceledException) { }
 
-            FinishAttack();
+            FinishAttack(ct);
         }
 
         private async UniTaskVoid RunPhase2Single(Vector3 targetPos)
@@ -581,7 +585,7 @@ namespace Boss
             }
             catch (System.OperationCanceledException) { }
 
-            FinishAttack();
+            FinishAttack(ct);
         }
 
         private async UniTaskVoid RunPhase2Auto(Vector3 targetDir)
@@ -601,7 +605,7 @@ namespace Boss
             }
             catch (System.OperationCanceledException) { }
 
-            FinishAttack();
+            FinishAttack(ct);
         }
 
         private async UniTaskVoid RunPhase3Single(Vector3 targetPos)
@@ -627,7 +631,7 @@ namespace Boss
             }
             catch (System.OperationCanceledException) { }
 
-            FinishAttack();
+            FinishAttack(ct);
         }
 
         private async UniTaskVoid RunPhase3Auto(Vector3 targetDir)
@@ -645,14 +649,19 @@ namespace Boss
             }
             catch (System.OperationCanceledException) { }
 
-            FinishAttack();
+            FinishAttack(ct);
         }
 
-        private void FinishAttack()
+        private void FinishAttack(CancellationToken ct)
         {
-            attackCts?.Dispose(); 
-            attackCts = null;
-            isAttacking = false;
+            // Only the attack that still owns attackCts clears it: a cancelled one was cleared by
+            // CancelAttack, and a newer attack may own it by now.
+            if (attackCts != null && attackCts.Token == ct)
+            {
+                attackCts.Dispose();
+                attackCts = null;
+                isAttacking = false;
+            }
             // Uses the config of the phase current at the end of the attack. Phase 2, for example,
             // waits 1.5 to 3 seconds.
             nextAttackTime = Time.time + Random.Range(currentConfig.minAttackInterval, currentConfig.maxAttackInterval);
