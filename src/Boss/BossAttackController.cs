@@ -157,10 +157,15 @@ namespace Boss
             _reloadDone = false;
             animController.SetAnimatorSpeed(animSpeedMultiplier);
             animController.TriggerReload();
-            await UniTask.WaitUntil(() => _reloadDone, cancellationToken: ct);
-            // Speed is restored only on normal completion; cancellation leaves the multiplier in
-            // effect.
-            animController.SetAnimatorSpeed(1f);
+            try
+            {
+                await UniTask.WaitUntil(() => _reloadDone, cancellationToken: ct);
+            }
+            finally
+            {
+                // Restored on cancellation too, so later clips do not keep the reload speed.
+                animController.SetAnimatorSpeed(1f);
+            }
         }
 
         public async UniTask JumpSequence(Vector3 targetPos, CancellationToken ct)

@@ -37,7 +37,7 @@ namespace Boss
             float distance = speed * Time.deltaTime;
             selfTransform.Translate(Vector3.forward * distance);
 
-            if (Physics.Raycast(selfTransform.position, selfTransform.forward, out RaycastHit hit, distance, mask, QueryTriggerInteraction.Ignore))
+            if (Physics.Raycast(selfTransform.position - selfTransform.forward * distance, selfTransform.forward, out RaycastHit hit, distance, mask, QueryTriggerInteraction.Ignore))
             {
                 HitTarget(hit.collider);
             }

@@ -36,6 +36,7 @@ namespace Combat
                 createFunc: () => Instantiate(prefab),
                 actionOnGet: obj => obj.gameObject.SetActive(true),
                 actionOnRelease: obj => obj.gameObject.SetActive(false),
+                actionOnDestroy: obj => Destroy(obj.gameObject),
                 collectionCheck: false,
                 defaultCapacity: defaultCapacity,
                 maxSize: maxSize);
