@@ -157,10 +157,15 @@ namespace Boss
             _reloadDone = false;
             animController.SetAnimatorSpeed(animSpeedMultiplier);
             animController.TriggerReload();
-            await UniTask.WaitUntil(() => _reloadDone, cancellationToken: ct);
-            // Speed is restored only on normal completion; cancellation leaves the multiplier in
-            // effect.
-            animController.SetAnimatorSpeed(1f);
+            try
+            {
+                await UniTask.WaitUntil(() => _reloadDone, cancellationToken: ct);
+            }
+            finally
+            {
+                // Restored on cancellation too, so later clips do not keep the reload speed.
+                animController.SetAnimatorSpeed(1f);
+            }
         }
 
         public async UniTask JumpSequence(Vector3 targetPos, CancellationToken ct)
@@ -186,8 +191,9 @@ namespace Boss
                 // Fixed 3-unit peak, independent of jumpSpeed and distance.
                 pos.y += 3f * Mathf.Sin(t * Mathf.PI);
                 selfTransform.position = pos;
-                // Landing early on ground contact still snaps to landPos below.
-                if (t >= 1f || movement.IsGrounded) break;
+                // Landing early on ground contact on the way down still snaps to landPos below;
+                // the ground left at take-off does not count.
+                if (t >= 1f || (t > 0.5f && movement.IsGrounded)) break;
                 await UniTask.Yield(cancellationToken: ct);
                 elapsed += Time.deltaTime;
             }
