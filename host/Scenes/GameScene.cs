@@ -9,7 +9,7 @@
 // themselves in Awake. Everything else (the player, the boss, the level and its singletons) is
 // rebuilt. GameBootstrap stays on a root of its own that goes with the scene: a reload then
 // starts a fresh state machine with a fresh cancellation token, instead of the second-instance
-// path that would keep the old machine and the token a death has cancelled.
+// path that would keep the old machine.
 using Boss;
 using CameraManagement;
 using CameraShake;
