@@ -341,7 +341,10 @@ namespace Movement
             // Rotations are snapped upright because the tumble may have tilted the body and its
             // visual.
             transform.rotation = Quaternion.identity;
-            if (visual != null) visual.rotation = Quaternion.identity;
+            if (visual != null)
+            {
+                visual.rotation = Quaternion.identity;
+            }
 
             cc.enabled = true;
         }
